@@ -5,7 +5,7 @@ namespace com.lordelix.TIAD {
     using System.Collections.Generic;
     using System.Collections;
     using statistics;
-    using LevelGeneration;
+    using static LevelGeneration;
     using sound;
 
     /// <summary>

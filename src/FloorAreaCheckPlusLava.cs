@@ -1,5 +1,5 @@
 using UnityEngine;
-using LevelGeneration;
+using static com.lordelix.TIAD.LevelGeneration;
 
 namespace com.lordelix.TIAD
 {

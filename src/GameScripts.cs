@@ -1,6 +1,6 @@
 using com.lordelix.TIAD.UI.Traps;
 using FixedPointy;
-using LevelGeneration;
+using static com.lordelix.TIAD.LevelGeneration;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -288,7 +288,7 @@ namespace com.lordelix.TIAD
 		private IEnumerator TutorialScript()
 		{
 			yield return new WaitForSeconds(3f);
-			TutorialSystem.Instance.ShowTutorial(GameController.IsLocalMultiplayer ? TutorialSystem.TutorialEnum.LobbyCharacterMultiplayer : TutorialSystem.TutorialEnum.LobbyCharacter);
+			TutorialSystem.Instance.ShowTutorial(GameController.IsLocalMultiplayer ? TutorialSystem.TutorialEnum.LobbyLocalMutliplayer : TutorialSystem.TutorialEnum.LobbyOnline);
 		}
 
 		public void SetReadyDisabled(GameObject player, bool disabled)

@@ -1,7 +1,7 @@
 namespace com.lordelix.TIAD
 {
     using System.Collections;
-    using com.lordelix.TIAD.LevelXML;
+    using static com.lordelix.TIAD.LevelXML;
     using UnityEngine;
     using UnityEngine.EventSystems;
 
