@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace com.lordelix.TIAD
+{
+    /// <summary>
+    /// Coins this player picked up in the current round.
+    /// </summary>
+    public class PlayerCoinCollection : MonoBehaviour
+    {
+        public int CoinsCollected { get; private set; }
+
+        /// <summary>
+        /// Called when a round starts.
+        /// </summary>
+        public void Clear()
+        {
+            CoinsCollected = 0;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace com.lordelix.TIAD
+{
+    /// <summary>
+    /// Keeps the traps whose placement has finished, until they are removed.
+    /// </summary>
+    public static class TrapPlacementModel
+    {
+        public static readonly List<BaseTrap> PlacedTraps = new List<BaseTrap>();
+
+        public static void TrapSuccesfullyIntiailised(BaseTrap trap)
+        {
+            PlacedTraps.Add(trap);
+            Debug.Log("Trap placed: " + trap.name);
+        }
+
+        public static void TrapRemoved(BaseTrap trap)
+        {
+            if (PlacedTraps.Remove(trap))
+            {
+                Debug.Log("Trap removed: " + trap.name);
+            }
+        }
+    }
+}

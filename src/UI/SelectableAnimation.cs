@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace com.lordelix.TIAD
+{
+    /// <summary>
+    /// Shows a highlight graphic while its selectable has the UI focus, or while forced on (the
+    /// event system can drop the focus when it goes to sleep).
+    /// </summary>
+    public class SelectableAnimation : MonoBehaviour
+    {
+        [SerializeField]
+        private GameObject highlight;
+
+        public bool ForceHighlight { get; set; }
+
+        private void Update()
+        {
+            bool selected = EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
+            bool show = ForceHighlight || selected;
+
+            if (highlight != null && highlight.activeSelf != show)
+            {
+                highlight.SetActive(show);
+            }
+        }
+    }
+}

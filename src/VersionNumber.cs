@@ -1,0 +1,7 @@
+namespace com.lordelix.TIAD
+{
+    public static class VersionNumber
+    {
+        public const string Current = "1.0.0";
+    }
+}
