@@ -19,6 +19,13 @@ namespace com.lordelix.TIAD {
             triggered = true;
         }
 
+        // A character running into the trigger collider (the mine's) lights the fuse.
+        void OnTriggerEnter(Collider other) {
+            if (TriggerArea.GetCharacter(other) != null && CanTrigger()) {
+                Trigger();
+            }
+        }
+
         /// <summary>
         /// Once per fuse, on the master only, and never while the replay plays.
         /// </summary>

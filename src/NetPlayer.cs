@@ -76,7 +76,9 @@ namespace com.lordelix.TIAD
 
         private bool ReadyPressed()
         {
-            if (!photonView.isMine)
+            // A character whose input is off (e.g. while its customise menu is open) can't ready up.
+            CharacterMovement movement = GetComponent<CharacterMovement>();
+            if (!photonView.isMine || (movement != null && !movement.InputEnabled))
             {
                 return false;
             }

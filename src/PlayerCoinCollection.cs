@@ -9,6 +9,11 @@ namespace com.lordelix.TIAD
     {
         public int CoinsCollected { get; private set; }
 
+        public void CollectCoin()
+        {
+            CoinsCollected++;
+        }
+
         /// <summary>
         /// Called when a round starts.
         /// </summary>

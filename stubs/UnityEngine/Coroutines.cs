@@ -11,7 +11,7 @@ namespace UnityEngine {
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	// Yielded objects that are IEnumerators run nested, so this waits while keepWaiting holds.
+	// A coroutine that yields one waits while keepWaiting holds, asked from that frame's coroutine pass on.
 	public abstract class CustomYieldInstruction : IEnumerator {
 		public abstract bool keepWaiting { get; }
 		public object Current => null;
@@ -41,6 +41,7 @@ namespace UnityEngine {
 		internal bool Ready => waitingOn switch {
 			Coroutine c => c.done,
 			WaitForSeconds _ => Time.now >= resumeAt - 1e-5,
+			CustomYieldInstruction y => !y.keepWaiting,
 			_ => true
 		};
 
@@ -55,6 +56,8 @@ namespace UnityEngine {
 				try { more = top.MoveNext(); } catch { done = true; throw; }
 				if (!more) { stack.Pop(); continue; }
 				switch (top.Current) {
+					// As in Unity, it is first asked after the scripts' Update, never at the yield itself.
+					case CustomYieldInstruction y: waitingOn = y; frame = -1; return;
 					case IEnumerator nested: stack.Push(nested); continue;
 					case Coroutine c when c.done: continue;
 					case Coroutine c: waitingOn = c; return;

@@ -80,7 +80,7 @@ namespace UnityEngine {
 	}
 
 	// Copies a GameObject hierarchy the way Instantiate does: references into the copied hierarchy are
-	// pointed at the copies, [Serializable] data and arrays/lists are copied, [NonSerialized] fields are left alone.
+	// pointed at the copies, [Serializable] data and arrays/lists are copied, unserialized fields keep their initial values.
 	internal static class Cloner {
 		static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
@@ -123,9 +123,18 @@ namespace UnityEngine {
 				var list = new List<FieldInfo>();
 				for (var t = type; t != null && t != stop && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsDefined(typeof(NonSerializedAttribute), false)) list.Add(f);
+						if (Serialized(f)) list.Add(f);
 				return fieldCache[type] = list.ToArray();
 			}
+		}
+
+		// The engine's own components keep all their state; scripts' public or [SerializeField] fields are
+		// copied, never [NonSerialized], readonly or dictionary ones.
+		static bool Serialized(FieldInfo f) {
+			if (f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
+			if (f.DeclaringType.Assembly == typeof(Object).Assembly) return true;
+			return (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly
+				&& !typeof(IDictionary).IsAssignableFrom(f.FieldType);
 		}
 
 		static void CopyFields(object src, object dst, Type stop, Dictionary<object, object> map) {

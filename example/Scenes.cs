@@ -1,0 +1,208 @@
+using com.lordelix.TIAD.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace com.lordelix.TIAD.Example
+{
+    /// <summary>
+    /// The player prefab and the lobby and game scenes, built the way their files would hold them:
+    /// objects, components and serialized fields. Templates are inactive, as in a scene.
+    /// </summary>
+    public static class Scenes
+    {
+        public const string PlayerPrefab = "Player";
+
+        public static void Register()
+        {
+            Resources.Register(PlayerPrefab, MakePlayer());
+            Prefabs.RegisterAll();
+            Engine.RegisterScene(TIADPhotonManager.LobbyScene, BuildLobby);
+            Engine.RegisterScene(TIADPhotonManager.GameScene, BuildGame);
+        }
+
+        public static GameObject MakePlayer()
+        {
+            var player = new GameObject(PlayerPrefab);
+            player.tag = Tags.Player;
+            player.AddComponent<PhotonView>();
+            player.AddComponent<NetPlayer>();
+            player.AddComponent<CharacterMovement>();
+            player.AddComponent<CharacterCustomise>();
+            player.AddComponent<PlayerScore>();
+            player.AddComponent<PlayerKillTracker>();
+            player.AddComponent<PlayerCoinCollection>();
+            player.AddComponent<PlayerFX>();
+            player.AddComponent<BoxCollider>();
+            player.AddComponent<Rigidbody>().isKinematic = true;
+            return player;
+        }
+
+        public static void BuildLobby()
+        {
+            BuildCommon();
+            GameObject controller = MakeController<LobbyGameController>();
+            var lobby = controller.AddComponent<LobbyCharacterGameState>();
+            Wiring.Set(lobby, "readyButton", MakeReadyButton());
+            Wiring.Set(lobby, "playersPanel", Wiring.Make<HidingPanel>("PlayersPanel"));
+            Wiring.Set(lobby, "playerInfos", MakePlayerPanel());
+
+            var tutorials = Wiring.Make<TutorialSystem>("Tutorials");
+            Wiring.Set(tutorials, "tutorials", new TutorialSystem.TutorialConfig[0]);
+            Wiring.Set(tutorials, "panelTemplate", Template<TutorialPanel>("TutorialPanel", tutorials.transform));
+        }
+
+        public static void BuildGame()
+        {
+            BuildCommon();
+            new GameObject("LevelGeneration").AddComponent<LevelGeneration>();
+            new GameObject("Pool").AddComponent<NetworkedPoolSystem>();
+
+            GameObject controller = MakeController<GameController>();
+            var playersPanel = Wiring.Make<HidingPanel>("PlayersPanel");
+            PlayerPanel playerInfos = MakePlayerPanel();
+            controller.AddComponent<LevelGenGameState>();
+            controller.AddComponent<CountdownGameState>();
+            var round = controller.AddComponent<CharacterGameState>();
+            Wiring.Set(round, "playersPanel", playersPanel);
+            Wiring.Set(round, "playerInfos", playerInfos);
+
+            var replay = controller.AddComponent<ReplayGameState>();
+            Wiring.Set(replay, "playersPanel", playersPanel);
+            Wiring.Set(replay, "playerInfos", playerInfos);
+            Wiring.Set(replay, "showReplayButton", Wiring.Make<Button>("ShowReplayButton"));
+            Wiring.Set(replay, "continueButton", Wiring.Make<Button>("ContinueButton"));
+            Wiring.Set(replay, "scorePanel", MakeScorePanel());
+
+            controller.AddComponent<PostGameState>();
+            BuildEndGame(controller.AddComponent<EndGameState>());
+            controller.AddComponent<ReplaySystem>();
+        }
+
+        /// <summary>
+        /// The podium area, its camera and texts, and the stats table; one podium per possible player.
+        /// </summary>
+        private static void BuildEndGame(EndGameState end)
+        {
+            var podiumArea = new GameObject("Podiums").transform;
+            var positions = new Transform[4];
+            var podiums = new GameObject[4];
+            for (int i = 0; i < 4; i++)
+            {
+                podiums[i] = new GameObject("Podium " + (i + 1));
+                podiums[i].transform.SetParent(podiumArea);
+                podiums[i].transform.position = new Vector3(i * 2f, 0f, 20f);
+                positions[i] = new GameObject("PlayerPosition " + (i + 1)).transform;
+                positions[i].SetParent(podiums[i].transform);
+                positions[i].localPosition = new Vector3(0f, 1f, 0f);
+            }
+            Wiring.Set(end, "playerPositions", positions);
+            Wiring.Set(end, "podiums", podiums);
+
+            var endCamera = Wiring.Make<Camera>("EndCamera", podiumArea);
+            endCamera.gameObject.SetActive(false);
+            Wiring.Set(end, "endCamera", endCamera);
+            Wiring.Set(end, "endCameraStatsPos", new GameObject("EndCameraStatsPos").transform);
+            Wiring.Set(end, "trophyTemplate", Template<Transform>("Trophy", podiumArea).gameObject);
+            Wiring.Set(end, "confettiTemplate", Template<ParticleSystem>("Confetti", podiumArea));
+            Wiring.Set(end, "startSound", Wiring.Make<AudioSource>("StartSound"));
+            Wiring.Set(end, "winnerSound", Wiring.Make<AudioSource>("WinnerSound"));
+            Wiring.Set(end, "loserSound", Wiring.Make<AudioSource>("LoserSound"));
+
+            var panel = new GameObject("EndGamePanel");
+            panel.SetActive(false);
+            Wiring.Set(end, "endGamePanel", panel);
+            Wiring.Set(end, "endGameText", FadingText("EndGameText", panel.transform));
+            Text small = FadingText("SmallEndGameText", panel.transform);
+            small.gameObject.SetActive(false);
+            Wiring.Set(end, "smallEndGameText", small);
+
+            var stats = Wiring.Make<EndGamePanel>("EndGameStatsPanel", panel.transform);
+            Wiring.Set(stats, "roundsText", Wiring.Make<Text>("Rounds", stats.transform));
+            Wiring.Set(stats, "rowTemplate", Template<Text>("StatsRow", stats.transform));
+            stats.gameObject.SetActive(false);
+            Wiring.Set(end, "endGameStatsPanel", stats);
+        }
+
+        /// <summary>
+        /// Camera, screen wipe, timer panel, trap removal and the player spawner: in both scenes.
+        /// </summary>
+        private static void BuildCommon()
+        {
+            var camera = Wiring.Make<Camera>("Main Camera");
+            camera.tag = "MainCamera";
+
+            var wipe = Wiring.Make<ScreenWipe>("ScreenWipe");
+            Wiring.Set(wipe, "cover", wipe.gameObject.AddComponent<CanvasGroup>());
+            Wiring.Set(wipe, "messageText", Wiring.Make<Text>("WipeMessage", wipe.transform));
+
+            var timer = Wiring.Make<TimerPanel>("TimerPanel");
+            var content = new GameObject("Content");
+            content.transform.SetParent(timer.transform);
+            content.SetActive(false);
+            Wiring.Set(timer, "content", content);
+            Wiring.Set(timer, "timeText", Wiring.Make<Text>("Time", content.transform));
+
+            Wiring.Make<TrapRemovalManager>("TrapRemovalManager");
+
+            var spawner = Wiring.Make<PlayerSpawner>("PlayerSpawner");
+            spawner.gameObject.AddComponent<PhotonView>();
+            Wiring.Set(spawner, "playerPrefab", Resources.Load<GameObject>(PlayerPrefab));
+        }
+
+        // The controller's object holds a PhotonView and every state.
+        private static GameObject MakeController<T>() where T : GameController
+        {
+            var controller = new GameObject("GameController");
+            controller.AddComponent<PhotonView>();
+            controller.AddComponent<T>();
+            return controller;
+        }
+
+        private static ReadyButton MakeReadyButton()
+        {
+            var button = Wiring.Make<ReadyButton>("ReadyButton");
+            Wiring.Set(button, "labelText", Wiring.Make<Text>("Label", button.transform));
+            Wiring.Set(button, "countdownText", Wiring.Make<Text>("Countdown", button.transform));
+            Wiring.Set(button, "fillImage", Wiring.Make<Image>("Fill", button.transform));
+            return button;
+        }
+
+        private static PlayerPanel MakePlayerPanel()
+        {
+            var panel = Wiring.Make<PlayerPanel>("PlayerInfos");
+            var entry = Template<PlayerInfoPanel>("PlayerInfo", panel.transform);
+            Wiring.Set(entry, "nameText", entry.gameObject.AddComponent<Text>());
+            Wiring.Set(entry, "readyMark", new GameObject("ReadyMark"));
+            Wiring.Set(entry, "icon", entry.gameObject.AddComponent<Image>());
+            Wiring.Set(entry, "iconSprites", new[] { new Sprite() });
+            Wiring.Set(panel, "entryTemplate", entry);
+            return panel;
+        }
+
+        private static ScorePanel MakeScorePanel()
+        {
+            var panel = Wiring.Make<ScorePanel>("ScorePanel");
+            Wiring.Set(panel, "scoreboard", panel.gameObject.AddComponent<CanvasGroup>());
+            Wiring.Set(panel, "scoresText", Wiring.Make<Text>("Scores", panel.transform));
+            Wiring.Set(panel, "failsText", Wiring.Make<Text>("Fails", panel.transform));
+            panel.gameObject.SetActive(false);
+            return panel;
+        }
+
+        private static Text FadingText(string name, Transform parent)
+        {
+            var text = Wiring.Make<Text>(name, parent);
+            text.gameObject.AddComponent<CanvasGroup>();
+            return text;
+        }
+
+        // An inactive object that the game clones.
+        private static T Template<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            return typeof(T) == typeof(Transform) ? go.transform as T : go.AddComponent<T>();
+        }
+    }
+}
