@@ -172,7 +172,9 @@ namespace com.lordelix.TIAD.Example
             var panel = Wiring.Make<PlayerPanel>("PlayerInfos");
             var entry = Template<PlayerInfoPanel>("PlayerInfo", panel.transform);
             Wiring.Set(entry, "nameText", entry.gameObject.AddComponent<Text>());
-            Wiring.Set(entry, "readyMark", new GameObject("ReadyMark"));
+            var readyMark = new GameObject("ReadyMark");
+            readyMark.transform.SetParent(entry.transform, false);
+            Wiring.Set(entry, "readyMark", readyMark);
             Wiring.Set(entry, "icon", entry.gameObject.AddComponent<Image>());
             Wiring.Set(entry, "iconSprites", new[] { new Sprite() });
             Wiring.Set(panel, "entryTemplate", entry);
