@@ -52,7 +52,6 @@ public class PhotonStream {
     }
 
     public bool isWriting { get; }
-    public bool isReading => !isWriting;
     public int Count => data.Count;
 
     public void SendNext(object value) => data.Add(value);

@@ -19,7 +19,6 @@ namespace UnityEngine {
 
 		public static string inputString { get; private set; } = "";
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-		public static bool GetKey(KeyCode key) => down.Contains(key);
 
 		// Host side: seen by the scripts during the next frame only.
 		public static void PressKey(KeyCode key) => pressed.Add(key);

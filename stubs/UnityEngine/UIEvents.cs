@@ -11,17 +11,12 @@ namespace UnityEngine.Events {
 	public abstract class UnityEventBase {
 		[NonSerialized]
 		protected readonly List<Delegate> listeners = new List<Delegate>();
-
-		public void RemoveAllListeners() {
-			listeners.Clear();
-		}
 	}
 
 	// Invoke calls the listeners present when it starts, in the order they were added.
 	[Serializable]
 	public class UnityEvent : UnityEventBase {
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 
 		public void Invoke() {
 			foreach (UnityAction call in listeners.ToArray()) {
