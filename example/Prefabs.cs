@@ -71,10 +71,8 @@ namespace com.lordelix.TIAD.Example
 
         static Transform Child(Transform parent, string name, Vector3 localPosition = default, bool active = true)
         {
-            var t = new GameObject(name).transform;
-            t.SetParent(parent, false);
+            var t = Wiring.Make<Transform>(name, parent, active);
             t.localPosition = localPosition;
-            t.gameObject.SetActive(active);
             return t;
         }
 
@@ -113,14 +111,6 @@ namespace com.lordelix.TIAD.Example
             return box;
         }
 
-        static void Set(Object target, params object[] fields)
-        {
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                Wiring.Set(target, (string)fields[i], fields[i + 1]);
-            }
-        }
-
         static GameObject Bomb()
         {
             var trap = Root<BombTrap>(TrapType.Bomb, false);
@@ -131,7 +121,7 @@ namespace com.lordelix.TIAD.Example
             var image1 = Child(canvas, "Light1").gameObject.AddComponent<Image>();
             var image2 = Child(canvas, "Light2").gameObject.AddComponent<Image>();
             image1.color = Color.red;
-            Set(trap, "bombModel", Model(t, "BombModel").transform, "canvasObject", canvas.gameObject,
+            Wiring.Set(trap, "bombModel", Model(t, "BombModel").transform, "canvasObject", canvas.gameObject,
                 "bombTextTimer", Child(canvas, "Timer").gameObject.AddComponent<Text>(),
                 "flashImage1", image1, "flashImage2", image2, "tickSound", Sound(trap, "Tick"), "clearTrapIgnoreAngle", true);
             return trap.gameObject;
@@ -144,7 +134,7 @@ namespace com.lordelix.TIAD.Example
             var model = Model(trap.transform, "MineModel").transform;
             model.localScale = Vector3.zero;
             model.gameObject.SetActive(false);
-            Set(trap, "bombModel", model, "triggerSound", Sound(trap, "Click"), "clearTrapIgnoreAngle", true);
+            Wiring.Set(trap, "bombModel", model, "triggerSound", Sound(trap, "Click"), "clearTrapIgnoreAngle", true);
             return trap.gameObject;
         }
 
@@ -165,7 +155,7 @@ namespace com.lordelix.TIAD.Example
                 hits[i] = Child(t, "Hit" + i, new Vector3(dir.x, 0.1f, dir.z));
             }
             var dust = Particles(t, "FloorHit", false);
-            Set(trap, "rotator", rotator, "animator", Child(rotator, "Hammer").gameObject.AddComponent<Animator>(),
+            Wiring.Set(trap, "rotator", rotator, "animator", Child(rotator, "Hammer").gameObject.AddComponent<Animator>(),
                 "hitSound", Sound(trap, "Hit"), "wooshSound", Sound(trap, "Woosh"), "rotateSpeed", 0.25f,
                 "floorHitTemplate", dust, "hitLocations", hits, "hitTransform", head, "wallCheckTransform", wallCheck,
                 "hammerColourSwapMeshRenderers", new[] { Model(rotator, "HammerModel", 2) });
@@ -178,7 +168,7 @@ namespace com.lordelix.TIAD.Example
             var trap = Root<T>(type);
             var floor = Child(trap.transform, "Floor", new Vector3(0f, -0.4f, 0f));
             Model(floor, "FloorModel");
-            Set(trap, "floorTransform", floor, "trapCollider", Box(floor, false, new Vector3(1f, 0.2f, 1f)),
+            Wiring.Set(trap, "floorTransform", floor, "trapCollider", Box(floor, false, new Vector3(1f, 0.2f, 1f)),
                 "disappearSound", Sound(trap, "Disappear"), "clearTrapIgnoreAngle", true);
             return trap;
         }
@@ -189,7 +179,7 @@ namespace com.lordelix.TIAD.Example
             var particles = Particles(trap.transform, "LavaParticles", false);
             var emission = particles.emission;
             emission.enabled = false;
-            Set(trap, "particles", particles, "lavaPitObject", Child(trap.transform, "LavaPit", default, false).gameObject);
+            Wiring.Set(trap, "particles", particles, "lavaPitObject", Child(trap.transform, "LavaPit", default, false).gameObject);
             return trap.gameObject;
         }
 
@@ -203,7 +193,7 @@ namespace com.lordelix.TIAD.Example
             right.localRotation = Quaternion.Euler(270f, 180f, 0f);
             var blocked = Child(t, "BlockedArea");
             Box(blocked, true, new Vector3(0.9f, 1f, 0.9f), new Vector3(0f, 0.5f, 0f));
-            Set(trap, "floorCollider", Box(Child(t, "DoorFloor"), false, new Vector3(1f, 0.1f, 1f)),
+            Wiring.Set(trap, "floorCollider", Box(Child(t, "DoorFloor"), false, new Vector3(1f, 0.1f, 1f)),
                 "leftDoorTransform", left, "rightDoorTransform", right,
                 "blockedTriggerArea", blocked.gameObject.AddComponent<TriggerArea>(),
                 "openSound", Sound(trap, "Open"), "closeSound", Sound(trap, "Close"), "clearTrapIgnoreAngle", true,
@@ -221,7 +211,7 @@ namespace com.lordelix.TIAD.Example
             // The kill zone keeps its size; KillTouch only kills while the spikes are up.
             var zone = Child(trap.transform, "KillZone");
             Box(zone, true, new Vector3(0.9f, 1f, 0.9f), new Vector3(0f, 0.5f, 0f));
-            Set(trap, "spikeTransform", spikes, "startingScale", scale, "killTouch", zone.gameObject.AddComponent<KillTouch>(),
+            Wiring.Set(trap, "spikeTransform", spikes, "startingScale", scale, "killTouch", zone.gameObject.AddComponent<KillTouch>(),
                 "openSound", Sound(trap, "Open"), "closeSound", Sound(trap, "Close"), "isWallTrap", true);
             return trap.gameObject;
         }
@@ -232,7 +222,7 @@ namespace com.lordelix.TIAD.Example
             var floor = Child(trap.transform, "Platform");
             floor.localScale = new Vector3(1f, 0.2f, 1f);
             Model(floor, "PlatformModel");
-            Set(trap, "floorTransform", floor, "trapCollider", Box(floor, false, Vector3.one),
+            Wiring.Set(trap, "floorTransform", floor, "trapCollider", Box(floor, false, Vector3.one),
                 "appearSound", Sound(trap, "Appear"), "disappearSound", Sound(trap, "Disappear"),
                 "timesToTrigger", -1, "clearTrapIgnoreAngle", true);
             return trap.gameObject;
@@ -241,14 +231,14 @@ namespace com.lordelix.TIAD.Example
         static GameObject Pad<T>(TrapType type) where T : BaseFloorTrap
         {
             var trap = Root<T>(type);
-            Set(trap, "particles", new[] { Particles(trap.transform, "Sparkles") }, "clearTrapIgnoreAngle", true);
+            Wiring.Set(trap, "particles", new[] { Particles(trap.transform, "Sparkles") }, "clearTrapIgnoreAngle", true);
             return trap.gameObject;
         }
 
         static GameObject Slow()
         {
             var trap = Root<SlowTrap>(TrapType.Slow);
-            Set(trap, "gooLayer", Child(trap.transform, "Goo", default, false), "foliageTransform", Child(trap.transform, "Foliage"),
+            Wiring.Set(trap, "gooLayer", Child(trap.transform, "Goo", default, false), "foliageTransform", Child(trap.transform, "Foliage"),
                 "clearTrapIgnoreAngle", true);
             return trap.gameObject;
         }
@@ -257,7 +247,7 @@ namespace com.lordelix.TIAD.Example
         static GameObject BouncePath()
         {
             var trap = Root<BouncePath>(TrapType.BouncePath, false);
-            Set(trap, "time", 2f, "dontClearLava", true, "replacedByDistanceCheck", false);
+            Wiring.Set(trap, "time", 2f, "dontClearLava", true, "replacedByDistanceCheck", false);
             return trap.gameObject;
         }
     }

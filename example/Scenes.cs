@@ -40,7 +40,7 @@ namespace com.lordelix.TIAD.Example
         public static void BuildLobby()
         {
             BuildCommon();
-            GameObject controller = MakeController<LobbyGameController>();
+            GameObject controller = MakeController<LobbyGameController>().gameObject;
             var lobby = controller.AddComponent<LobbyCharacterGameState>();
             Wiring.Set(lobby, "readyButton", MakeReadyButton());
             Wiring.Set(lobby, "playersPanel", Wiring.Make<HidingPanel>("PlayersPanel"));
@@ -48,7 +48,7 @@ namespace com.lordelix.TIAD.Example
 
             var tutorials = Wiring.Make<TutorialSystem>("Tutorials");
             Wiring.Set(tutorials, "tutorials", new TutorialSystem.TutorialConfig[0]);
-            Wiring.Set(tutorials, "panelTemplate", Template<TutorialPanel>("TutorialPanel", tutorials.transform));
+            Wiring.Set(tutorials, "panelTemplate", Wiring.Make<TutorialPanel>("TutorialPanel", tutorials.transform, false));
         }
 
         public static void BuildGame()
@@ -57,7 +57,7 @@ namespace com.lordelix.TIAD.Example
             new GameObject("LevelGeneration").AddComponent<LevelGeneration>();
             new GameObject("Pool").AddComponent<NetworkedPoolSystem>();
 
-            GameObject controller = MakeController<GameController>();
+            GameObject controller = MakeController<GameController>().gameObject;
             var playersPanel = Wiring.Make<HidingPanel>("PlayersPanel");
             PlayerPanel playerInfos = MakePlayerPanel();
             controller.AddComponent<LevelGenGameState>();
@@ -102,8 +102,8 @@ namespace com.lordelix.TIAD.Example
             endCamera.gameObject.SetActive(false);
             Wiring.Set(end, "endCamera", endCamera);
             Wiring.Set(end, "endCameraStatsPos", new GameObject("EndCameraStatsPos").transform);
-            Wiring.Set(end, "trophyTemplate", Template<Transform>("Trophy", podiumArea).gameObject);
-            Wiring.Set(end, "confettiTemplate", Template<ParticleSystem>("Confetti", podiumArea));
+            Wiring.Set(end, "trophyTemplate", Wiring.Make<Transform>("Trophy", podiumArea, false).gameObject);
+            Wiring.Set(end, "confettiTemplate", Wiring.Make<ParticleSystem>("Confetti", podiumArea, false));
             Wiring.Set(end, "startSound", Wiring.Make<AudioSource>("StartSound"));
             Wiring.Set(end, "winnerSound", Wiring.Make<AudioSource>("WinnerSound"));
             Wiring.Set(end, "loserSound", Wiring.Make<AudioSource>("LoserSound"));
@@ -118,7 +118,7 @@ namespace com.lordelix.TIAD.Example
 
             var stats = Wiring.Make<EndGamePanel>("EndGameStatsPanel", panel.transform);
             Wiring.Set(stats, "roundsText", Wiring.Make<Text>("Rounds", stats.transform));
-            Wiring.Set(stats, "rowTemplate", Template<Text>("StatsRow", stats.transform));
+            Wiring.Set(stats, "rowTemplate", Wiring.Make<Text>("StatsRow", stats.transform, false));
             stats.gameObject.SetActive(false);
             Wiring.Set(end, "endGameStatsPanel", stats);
         }
@@ -131,14 +131,10 @@ namespace com.lordelix.TIAD.Example
             var camera = Wiring.Make<Camera>("Main Camera");
             camera.tag = "MainCamera";
 
-            var wipe = Wiring.Make<ScreenWipe>("ScreenWipe");
-            Wiring.Set(wipe, "cover", wipe.gameObject.AddComponent<CanvasGroup>());
-            Wiring.Set(wipe, "messageText", Wiring.Make<Text>("WipeMessage", wipe.transform));
+            MakeScreenWipe();
 
             var timer = Wiring.Make<TimerPanel>("TimerPanel");
-            var content = new GameObject("Content");
-            content.transform.SetParent(timer.transform);
-            content.SetActive(false);
+            GameObject content = Wiring.Make<Transform>("Content", timer.transform, false).gameObject;
             Wiring.Set(timer, "content", content);
             Wiring.Set(timer, "timeText", Wiring.Make<Text>("Time", content.transform));
 
@@ -150,12 +146,17 @@ namespace com.lordelix.TIAD.Example
         }
 
         // The controller's object holds a PhotonView and every state.
-        private static GameObject MakeController<T>() where T : GameController
+        public static T MakeController<T>() where T : GameController
         {
             var controller = new GameObject("GameController");
             controller.AddComponent<PhotonView>();
-            controller.AddComponent<T>();
-            return controller;
+            return controller.AddComponent<T>();
+        }
+
+        public static ScreenWipe MakeScreenWipe(Transform parent = null)
+        {
+            var wipe = Wiring.Make<ScreenWipe>("ScreenWipe", parent);
+            return Wiring.Set(wipe, "cover", wipe.gameObject.AddComponent<CanvasGroup>(), "messageText", Wiring.Make<Text>("WipeMessage", wipe.transform));
         }
 
         private static ReadyButton MakeReadyButton()
@@ -170,11 +171,9 @@ namespace com.lordelix.TIAD.Example
         private static PlayerPanel MakePlayerPanel()
         {
             var panel = Wiring.Make<PlayerPanel>("PlayerInfos");
-            var entry = Template<PlayerInfoPanel>("PlayerInfo", panel.transform);
+            var entry = Wiring.Make<PlayerInfoPanel>("PlayerInfo", panel.transform, false);
             Wiring.Set(entry, "nameText", entry.gameObject.AddComponent<Text>());
-            var readyMark = new GameObject("ReadyMark");
-            readyMark.transform.SetParent(entry.transform, false);
-            Wiring.Set(entry, "readyMark", readyMark);
+            Wiring.Set(entry, "readyMark", Wiring.Make<Transform>("ReadyMark", entry.transform).gameObject);
             Wiring.Set(entry, "icon", entry.gameObject.AddComponent<Image>());
             Wiring.Set(entry, "iconSprites", new[] { new Sprite() });
             Wiring.Set(panel, "entryTemplate", entry);
@@ -196,15 +195,6 @@ namespace com.lordelix.TIAD.Example
             var text = Wiring.Make<Text>(name, parent);
             text.gameObject.AddComponent<CanvasGroup>();
             return text;
-        }
-
-        // An inactive object that the game clones.
-        private static T Template<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            go.transform.SetParent(parent, false);
-            return typeof(T) == typeof(Transform) ? go.transform as T : go.AddComponent<T>();
         }
     }
 }

@@ -99,9 +99,17 @@ namespace com.lordelix.TIAD
             }
         }
 
+        /// <summary>
+        /// Takes part in this round and has neither died nor finished yet.
+        /// </summary>
+        private bool IsRunning(GameObject player)
+        {
+            return player != null && roundPlayers.Contains(player) && !deadPlayers.Contains(player) && !finishedPlayers.Contains(player);
+        }
+
         public virtual void OnPlayerKilled(GameObject player)
         {
-            if (!ActiveState || !IsRound || !roundPlayers.Contains(player) || finishedPlayers.Contains(player) || deadPlayers.Contains(player))
+            if (!ActiveState || !IsRound || !IsRunning(player))
             {
                 return;
             }
@@ -111,7 +119,7 @@ namespace com.lordelix.TIAD
 
         public void OnPlayerFinished(GameObject player, GoalTrigger goal)
         {
-            if (!ActiveState || !IsRound || !roundPlayers.Contains(player) || finishedPlayers.Contains(player) || deadPlayers.Contains(player))
+            if (!ActiveState || !IsRound || !IsRunning(player))
             {
                 return;
             }
@@ -131,10 +139,10 @@ namespace com.lordelix.TIAD
 
             foreach (GameObject player in roundPlayers.ToArray())
             {
-                if (player != null && !deadPlayers.Contains(player) && !finishedPlayers.Contains(player))
+                if (IsRunning(player))
                 {
                     player.GetComponent<CharacterMovement>().ForceKillLevelGenState();
-                    // Counted out even when it could not die, e.g. it was never spawned.
+                    // Counted out even when it was dead already, e.g. killed in the countdown.
                     if (!deadPlayers.Contains(player))
                     {
                         deadPlayers.Add(player);
@@ -154,7 +162,7 @@ namespace com.lordelix.TIAD
 
             foreach (GameObject player in roundPlayers)
             {
-                if (player != null && !deadPlayers.Contains(player) && !finishedPlayers.Contains(player))
+                if (IsRunning(player))
                 {
                     return;
                 }

@@ -10,28 +10,20 @@ namespace com.lordelix.TIAD
     /// </summary>
     public static class ConfigLoader
     {
-        public static string UserSettingsPath
-        {
-            get { return Path.Combine(Application.persistentDataPath, "UserSettings.xml"); }
-        }
+        private const string UserSettingsFile = "UserSettings.xml";
 
         /// <summary>
         /// Replaces Config.User with the saved settings, or the defaults when none are saved.
         /// </summary>
         public static void LoadUserSettings()
         {
-            string xml = File.Exists(UserSettingsPath) ? File.ReadAllText(UserSettingsPath) : Resources.Load<TextAsset>("Config/UserSettings").text;
-            Config.user = Read<Config.UserSettings>(xml);
+            Config.user = ReadSaved<Config.UserSettings>(UserSettingsFile) ?? ReadResource<Config.UserSettings>("Config/UserSettings");
             Config.userPath = Application.persistentDataPath;
         }
 
         public static void SaveUserSettings()
         {
-            Directory.CreateDirectory(Application.persistentDataPath);
-            using (var writer = new StreamWriter(UserSettingsPath))
-            {
-                new XmlSerializer(typeof(Config.UserSettings)).Serialize(writer, Config.User);
-            }
+            Save(UserSettingsFile, Config.User);
         }
 
         internal static T ReadResource<T>(string path)
@@ -39,7 +31,25 @@ namespace com.lordelix.TIAD
             return Read<T>(Resources.Load<TextAsset>(path).text);
         }
 
-        private static T Read<T>(string xml)
+        /// <summary>
+        /// A file saved under persistentDataPath, or null when there is none.
+        /// </summary>
+        internal static T ReadSaved<T>(string file) where T : class
+        {
+            string path = Path.Combine(Application.persistentDataPath, file);
+            return File.Exists(path) ? Read<T>(File.ReadAllText(path)) : null;
+        }
+
+        internal static void Save<T>(string file, T data)
+        {
+            Directory.CreateDirectory(Application.persistentDataPath);
+            using (var writer = new StreamWriter(Path.Combine(Application.persistentDataPath, file)))
+            {
+                new XmlSerializer(typeof(T)).Serialize(writer, data);
+            }
+        }
+
+        internal static T Read<T>(string xml)
         {
             return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
         }

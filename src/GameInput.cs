@@ -99,9 +99,6 @@ namespace com.lordelix.TIAD {
         /// The keyboard player's set has no device, so its keys stand in for the pad actions.
         /// </summary>
         public static bool GetInControlActionDown(ButtonAction action, PlayerInputActions actions) {
-            if (actions == null) {
-                return false;
-            }
             if (actions.Device == null) {
                 return GetButtonActionDown(action);
             }

@@ -14,7 +14,8 @@ namespace com.lordelix.TIAD
 
         private void OnTriggerEnter(Collider other)
         {
-            var movement = other.GetComponentInParent<CharacterMovement>();
+            var character = TriggerArea.GetCharacter(other);
+            var movement = character != null ? character.GetComponent<CharacterMovement>() : null;
             if (movement != null)
             {
                 movement.Finish(this);

@@ -1,14 +1,12 @@
 namespace com.lordelix.TIAD {
-    using System.Collections.Generic;
     using UnityEngine;
 
     /// <summary>
     /// Kills a character that touches it while Active, crediting the owner and type of the trap
     /// it belongs to. A character already inside when it becomes active is killed then.
     /// </summary>
-    public class KillTouch : MonoBehaviour {
+    public class KillTouch : TriggerArea {
         bool active;
-        readonly List<GameObject> touching = new List<GameObject>();
 
         public bool Active {
             get { return active; }
@@ -16,31 +14,18 @@ namespace com.lordelix.TIAD {
                 var rising = value && !active;
                 active = value;
                 if (rising) {
-                    touching.RemoveAll(c => c == null);
-                    foreach (var character in touching.ToArray()) {
+                    foreach (var character in ContainedCharacters.ToArray()) {
                         KillCharacter(character);
                     }
                 }
             }
         }
 
-        void OnTriggerEnter(Collider other) {
-            var character = TriggerArea.GetCharacter(other);
-            if (character == null) {
-                return;
-            }
-            if (!touching.Contains(character)) {
-                touching.Add(character);
-            }
-            if (active) {
+        protected override void OnTriggerEnter(Collider other) {
+            base.OnTriggerEnter(other);
+            var character = GetCharacter(other);
+            if (active && character != null) {
                 KillCharacter(character);
-            }
-        }
-
-        void OnTriggerExit(Collider other) {
-            var character = TriggerArea.GetCharacter(other);
-            if (character != null) {
-                touching.Remove(character);
             }
         }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Serialization;
 using UnityEngine;
 
 namespace com.lordelix.TIAD
@@ -28,7 +27,7 @@ namespace com.lordelix.TIAD
         public static LevelMetaData GetLevelMetaData(string file)
         {
             string xml = File.Exists(file) ? File.ReadAllText(file) : Resources.Load<TextAsset>("Levels/" + file).text;
-            var level = (LevelXML)new XmlSerializer(typeof(LevelXML)).Deserialize(new StringReader(xml));
+            var level = ConfigLoader.Read<LevelXML>(xml);
             return new LevelMetaData { levelData = level, levelBytes = ParseTileData(level.TileData) };
         }
 

@@ -11,18 +11,13 @@ namespace com.lordelix.TIAD {
         public class InputMap {
             public PlayerInputActions InputActions { get; private set; }
 
+            // Heard by the button prompts. A player keeps the device it joined with, so it is
+            // never raised here.
             public event Action OnDeviceChanged;
 
             public InputMap(InputDevice device) {
                 InputActions = new PlayerInputActions();
                 InputActions.Device = device;
-            }
-
-            public void SetDevice(InputDevice device) {
-                InputActions.Device = device;
-                if (OnDeviceChanged != null) {
-                    OnDeviceChanged();
-                }
             }
         }
 
@@ -43,16 +38,11 @@ namespace com.lordelix.TIAD {
         }
 
         /// <summary>
-        /// Gives the player the device (null = keyboard); a player already mapped changes device.
+        /// Gives the new player the device (null = keyboard).
         /// </summary>
         public static InputMap MapDevice(GameObject player, InputDevice device) {
-            InputMap map;
-            if (playerMap.TryGetValue(player, out map)) {
-                map.SetDevice(device);
-            } else {
-                map = new InputMap(device);
-                playerMap[player] = map;
-            }
+            var map = new InputMap(device);
+            playerMap[player] = map;
             return map;
         }
 

@@ -87,7 +87,7 @@ namespace com.lordelix.TIAD
             {
                 // Each local player readies with its own device.
                 LocalPlayerInputs.InputMap map;
-                return LocalPlayerInputs.GetPlayerMap().TryGetValue(gameObject, out map) && map != null &&
+                return LocalPlayerInputs.GetPlayerMap().TryGetValue(gameObject, out map) &&
                     GameInput.GetInControlActionDown(GameInput.ButtonAction.Ready, map.InputActions);
             }
             return GameInput.GetButtonActionDown(GameInput.ButtonAction.Ready);

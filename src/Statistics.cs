@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Xml.Serialization;
 using UnityEngine;
 
 namespace com.lordelix.TIAD.statistics
@@ -42,19 +40,16 @@ namespace com.lordelix.TIAD.statistics
             public int[] TrapsPlaced = new int[0];
         }
 
+        private const string StatsFile = "Stats.xml";
+
         private static StatsData gameStats;
         private static string loadedPath;
-
-        private static string StatsPath
-        {
-            get { return Path.Combine(Application.persistentDataPath, "Stats.xml"); }
-        }
 
         public static StatsData GameStats
         {
             get
             {
-                if (gameStats == null || loadedPath != StatsPath)
+                if (gameStats == null || loadedPath != Application.persistentDataPath)
                 {
                     LoadStatsData();
                 }
@@ -64,15 +59,8 @@ namespace com.lordelix.TIAD.statistics
 
         private static void LoadStatsData()
         {
-            loadedPath = StatsPath;
-            gameStats = new StatsData();
-            if (File.Exists(StatsPath))
-            {
-                using (var reader = new StreamReader(StatsPath))
-                {
-                    gameStats = (StatsData)new XmlSerializer(typeof(StatsData)).Deserialize(reader);
-                }
-            }
+            loadedPath = Application.persistentDataPath;
+            gameStats = ConfigLoader.ReadSaved<StatsData>(StatsFile) ?? new StatsData();
 
             // Saved arrays grow to fit enum values added since they were written.
             int trapTypes = Enum.GetValues(typeof(TrapDefines.TrapType)).Length;
@@ -84,11 +72,7 @@ namespace com.lordelix.TIAD.statistics
 
         public static void SaveStatsData()
         {
-            Directory.CreateDirectory(Application.persistentDataPath);
-            using (var writer = new StreamWriter(StatsPath))
-            {
-                new XmlSerializer(typeof(StatsData)).Serialize(writer, GameStats);
-            }
+            ConfigLoader.Save(StatsFile, GameStats);
         }
     }
 }

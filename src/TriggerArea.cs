@@ -25,7 +25,7 @@ namespace com.lordelix.TIAD {
             return Tags.IsCharacter(go) ? go : null;
         }
 
-        void OnTriggerEnter(Collider other) {
+        protected virtual void OnTriggerEnter(Collider other) {
             var character = GetCharacter(other);
             if (character != null && !containedCharacters.Contains(character)) {
                 containedCharacters.Add(character);

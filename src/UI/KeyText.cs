@@ -35,9 +35,13 @@ namespace com.lordelix.TIAD
             {
                 return name.Substring(0, name.Length - 5);
             }
-            if (name.StartsWith("Left") || name.StartsWith("Right"))
+            if (name.StartsWith("Left"))
             {
-                return name.StartsWith("Left") ? "L " + name.Substring(4) : "R " + name.Substring(5);
+                return "L " + name.Substring(4);
+            }
+            if (name.StartsWith("Right"))
+            {
+                return "R " + name.Substring(5);
             }
             return name;
         }

@@ -30,11 +30,7 @@ namespace com.lordelix.TIAD
 
         private void Start()
         {
-            if (startingMenu != null)
-            {
-                currentMenu = startingMenu;
-                StartCoroutine(startingMenu.Show());
-            }
+            SwitchToMenu(startingMenu, null, null);
         }
 
         private void OnDestroy()
@@ -47,10 +43,7 @@ namespace com.lordelix.TIAD
 
         public void PlayButtonAudio()
         {
-            if (UISoundsManager.Instance != null)
-            {
-                UISoundsManager.Instance.PlaySound(UISoundsManager.SoundType.Confirm);
-            }
+            UISoundsManager.Instance.PlaySound(UISoundsManager.SoundType.Confirm);
         }
 
         /// <summary>
@@ -65,7 +58,7 @@ namespace com.lordelix.TIAD
 
             if (previous != null && previous != menu)
             {
-                StartCoroutine(HideMenu(previous, onClosed));
+                StartCoroutine(Slide(previous.Hide(), onClosed));
             }
             else if (onClosed != null)
             {
@@ -74,25 +67,16 @@ namespace com.lordelix.TIAD
 
             if (menu != null)
             {
-                StartCoroutine(ShowMenu(menu, onOpened));
+                StartCoroutine(Slide(menu.Show(), onOpened));
             }
         }
 
-        private IEnumerator HideMenu(BaseMenu menu, Action onClosed)
+        private IEnumerator Slide(IEnumerator slide, Action done)
         {
-            yield return menu.Hide();
-            if (onClosed != null)
+            yield return slide;
+            if (done != null)
             {
-                onClosed();
-            }
-        }
-
-        private IEnumerator ShowMenu(BaseMenu menu, Action onOpened)
-        {
-            yield return menu.Show();
-            if (onOpened != null)
-            {
-                onOpened();
+                done();
             }
         }
     }

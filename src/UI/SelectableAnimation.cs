@@ -17,12 +17,7 @@ namespace com.lordelix.TIAD
         private void Update()
         {
             bool selected = EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
-            bool show = ForceHighlight || selected;
-
-            if (highlight != null && highlight.activeSelf != show)
-            {
-                highlight.SetActive(show);
-            }
+            highlight.SetActive(ForceHighlight || selected);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace DG.Tweening {
     public delegate void DOSetter<in T>(T pNewValue);
 
     public enum Ease { Linear, InSine, OutSine, InOutSine, OutQuad, OutBack, OutBounce }
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum LoopType { Restart, Yoyo }
     public enum RotateMode { Fast, LocalAxisAdd }
 
     public abstract class Tween {
@@ -100,8 +100,6 @@ namespace DG.Tweening {
             if (loopType == LoopType.Yoyo && loop % 2 == 1)
                 f = 1f - f;
             float e = DOTween.Evaluate(ease, f);
-            if (loopType == LoopType.Incremental)
-                e += loop;
             var v = new float[start.Length];
             for (int i = 0; i < v.Length; i++) {
                 v[i] = start[i] + (end[i] - start[i]) * e;

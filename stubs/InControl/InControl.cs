@@ -6,40 +6,36 @@ using UnityEngine;
 
 namespace InControl {
     public enum InputControlType {
-        None, LeftStickUp, LeftStickDown, LeftStickLeft, LeftStickRight,
-        DPadUp, DPadDown, DPadLeft, DPadRight, Action1, Action2, Action3, Action4, Start
+        LeftStickUp, LeftStickDown, LeftStickLeft, LeftStickRight,
+        DPadUp, DPadDown, DPadLeft, DPadRight, Action1, Action2, Action3, Action4
     }
 
-    public class OneAxisInputControl {
-        private bool state, wasPressed, wasReleased;
+    public class InputControl {
+        private bool state, wasPressed;
 
-        public virtual bool IsPressed => state;
-        public virtual bool WasPressed => wasPressed;
-        public virtual bool WasReleased => wasReleased;
+        public bool IsPressed => state;
+        public bool WasPressed => wasPressed;
 
-        // Sets the state; with keep, flags already raised this frame stay (a tap within one frame).
+        // Sets the state; with keep, a press already seen this frame stays (a tap within one frame).
         internal void UpdateState(bool down, bool keep = false) {
             wasPressed = (keep && wasPressed) || (down && !state);
-            wasReleased = (keep && wasReleased) || (!down && state);
             state = down;
         }
 
-        internal void EndFrame() => wasPressed = wasReleased = false;
+        internal void EndFrame() => wasPressed = false;
     }
 
-    public class InputControl : OneAxisInputControl { }
-
     public class TwoAxisInputControl {
-        public OneAxisInputControl Up { get; }
-        public OneAxisInputControl Down { get; }
-        public OneAxisInputControl Left { get; }
-        public OneAxisInputControl Right { get; }
+        public InputControl Up { get; }
+        public InputControl Down { get; }
+        public InputControl Left { get; }
+        public InputControl Right { get; }
         public float StateThreshold { get; set; } = 0.5f;
 
         public TwoAxisInputControl()
-            : this(new OneAxisInputControl(), new OneAxisInputControl(), new OneAxisInputControl(), new OneAxisInputControl()) { }
+            : this(new InputControl(), new InputControl(), new InputControl(), new InputControl()) { }
 
-        internal TwoAxisInputControl(OneAxisInputControl up, OneAxisInputControl down, OneAxisInputControl left, OneAxisInputControl right)
+        internal TwoAxisInputControl(InputControl up, InputControl down, InputControl left, InputControl right)
             => (Up, Down, Left, Right) = (up, down, left, right);
 
         // Copies the source's directions; one counts as pressed when beyond StateThreshold (a pressed
@@ -51,7 +47,7 @@ namespace InControl {
             Copy(Right, source.Right);
         }
 
-        private void Copy(OneAxisInputControl to, OneAxisInputControl from) => to.UpdateState((from.IsPressed ? 1f : 0f) > StateThreshold);
+        private void Copy(InputControl to, InputControl from) => to.UpdateState((from.IsPressed ? 1f : 0f) > StateThreshold);
     }
 
     public class InputDevice {
@@ -87,7 +83,7 @@ namespace InControl {
 
     public static class InputManager {
         private static readonly List<InputDevice> devices = new List<InputDevice>();
-        private static readonly List<OneAxisInputControl> changed = new List<OneAxisInputControl>();
+        private static readonly List<InputControl> changed = new List<InputControl>();
         private static InputDevice activeDevice;
 
         public static event Action<InputDevice> OnActiveDeviceChanged;
@@ -155,25 +151,19 @@ namespace InControl {
         // null listens to the active device.
         public InputDevice Device { get; set; }
 
-        protected PlayerAction CreatePlayerAction(string name) => new PlayerAction(name, this);
+        protected PlayerAction CreatePlayerAction(string name) => new PlayerAction(this);
 
         internal InputDevice ListenedDevice => Device ?? InputManager.ActiveDevice;
     }
 
-    public class PlayerAction : OneAxisInputControl {
+    public class PlayerAction {
         private readonly List<InputControlType> bindings = new List<InputControlType>();
         private readonly PlayerActionSet owner;
 
-        public string Name { get; }
-
-        internal PlayerAction(string name, PlayerActionSet owner) => (Name, this.owner) = (name, owner);
+        internal PlayerAction(PlayerActionSet owner) => this.owner = owner;
 
         public void AddDefaultBinding(InputControlType control) => bindings.Add(control);
 
-        public override bool IsPressed => Any(c => c.IsPressed);
-        public override bool WasPressed => Any(c => c.WasPressed);
-        public override bool WasReleased => Any(c => c.WasReleased);
-
-        private bool Any(Func<InputControl, bool> test) => bindings.Exists(b => test(owner.ListenedDevice.GetControl(b)));
+        public bool WasPressed => bindings.Exists(b => owner.ListenedDevice.GetControl(b).WasPressed);
     }
 }

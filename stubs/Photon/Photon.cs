@@ -1,12 +1,11 @@
 // Stand-in for Photon PUN classic: offline play on this machine only (one local player, RPCs called at once).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllBufferedViaServer }
 
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute { }
@@ -15,19 +14,14 @@ public interface IPunObservable {
     void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
 }
 
-public struct PhotonMessageInfo {
-    public PhotonPlayer sender;
-    public PhotonView photonView;
-    public double timestamp;
-}
+// Only passed along: no script reads who sent a message or when.
+public struct PhotonMessageInfo { }
 
 public class PhotonPlayer {
     public int ID { get; }
     public string NickName { get; set; } = "";
-    public bool IsLocal { get; }
-    public bool IsMasterClient { get; }
 
-    public PhotonPlayer(int id, bool isLocal, bool isMasterClient) => (ID, IsLocal, IsMasterClient) = (id, isLocal, isMasterClient);
+    public PhotonPlayer(int id) => ID = id;
 }
 
 public class RoomOptions {
@@ -52,7 +46,6 @@ public class PhotonStream {
     }
 
     public bool isWriting { get; }
-    public int Count => data.Count;
 
     public void SendNext(object value) => data.Add(value);
     public object ReceiveNext() => data[readIndex++];
@@ -60,6 +53,9 @@ public class PhotonStream {
 }
 
 public class PhotonView : Photon.MonoBehaviour {
+    // The [PunRPC] methods by type, name and argument count, found once: the game sends RPCs every frame.
+    private static readonly Dictionary<(Type, string, int), MethodInfo[]> rpcMethods = new Dictionary<(Type, string, int), MethodInfo[]>();
+
     private int id;
 
     public int viewID { get => id; set => PhotonNetwork.Register(this, value); }
@@ -82,33 +78,39 @@ public class PhotonView : Photon.MonoBehaviour {
     }
 
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters) {
-        if (targetPlayer != null && targetPlayer.IsLocal)
+        if (targetPlayer == PhotonNetwork.player)
             Deliver(methodName, parameters);
     }
 
-    // Calls every [PunRPC] method of that name (and argument count) on this GameObject's scripts.
+    // Calls every [PunRPC] method of that name and argument count on this GameObject's scripts.
     private void Deliver(string methodName, object[] parameters) {
         parameters = parameters ?? new object[0];
-        var info = new PhotonMessageInfo { sender = PhotonNetwork.player, photonView = this, timestamp = Time.time };
         bool found = false;
         foreach (var behaviour in GetComponents<UnityEngine.MonoBehaviour>()) {
-            var seen = new HashSet<MethodInfo>();
-            for (var type = behaviour.GetType(); type != null; type = type.BaseType) {
-                foreach (var method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                    if (method.Name != methodName || !method.IsDefined(typeof(PunRPC), true) || !seen.Add(method.GetBaseDefinition()))
-                        continue;
-                    var ps = method.GetParameters();
-                    bool withInfo = ps.Length == parameters.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo);
-                    if (ps.Length != parameters.Length && !withInfo)
-                        continue;
-                    found = true;
-                    var args = withInfo ? parameters.Append(info).ToArray() : parameters;
-                    method.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, args, null);
-                }
+            foreach (var method in RpcMethods(behaviour.GetType(), methodName, parameters.Length)) {
+                found = true;
+                method.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, parameters, null);
             }
         }
         if (!found)
             Debug.LogError("PhotonView " + viewID + ": no [PunRPC] method " + methodName + " with " + parameters.Length + " arguments on " + name);
+    }
+
+    // Private ones of base classes included; an override and the method it overrides count once.
+    private static MethodInfo[] RpcMethods(Type type, string methodName, int argCount) {
+        var key = (type, methodName, argCount);
+        if (rpcMethods.TryGetValue(key, out var methods))
+            return methods;
+        var list = new List<MethodInfo>();
+        var seen = new HashSet<MethodInfo>();
+        for (var t = type; t != null; t = t.BaseType) {
+            foreach (var method in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                if (method.Name == methodName && method.IsDefined(typeof(PunRPC), true) && method.GetParameters().Length == argCount
+                    && seen.Add(method.GetBaseDefinition()))
+                    list.Add(method);
+            }
+        }
+        return rpcMethods[key] = list.ToArray();
     }
 }
 
@@ -116,7 +118,7 @@ public static class PhotonNetwork {
     private static readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
     private static int lastId;
 
-    public static readonly PhotonPlayer player = new PhotonPlayer(1, true, true);
+    public static readonly PhotonPlayer player = new PhotonPlayer(1);
 
     public static bool offlineMode;
     public static bool automaticallySyncScene;
@@ -130,7 +132,7 @@ public static class PhotonNetwork {
     }
 
     // Only this machine takes part, so its player is the master client and the whole list.
-    public static bool isMasterClient => player.IsMasterClient;
+    public static bool isMasterClient => true;
     public static PhotonPlayer[] playerList => new[] { player };
 
     public static string playerName { get => player.NickName; set => player.NickName = value; }
@@ -157,12 +159,7 @@ public static class PhotonNetwork {
             Debug.LogError("PhotonNetwork.Instantiate: no prefab \"" + prefabName + "\" registered in Resources");
             return null;
         }
-        // The prefab is an asset, so placing it for the copy puts the clone there before its Awake.
-        var pt = prefab.transform;
-        var old = (pt.position, pt.rotation);
-        (pt.position, pt.rotation) = (position, rotation);
-        var clone = UnityEngine.Object.Instantiate(prefab);
-        (pt.position, pt.rotation) = old;
+        var clone = UnityEngine.Object.Instantiate(prefab, position, rotation);
         // Awake already gave the active views fresh ids; the others get theirs now.
         foreach (var view in clone.GetComponentsInChildren<PhotonView>(true)) {
             if (FindView(view.viewID) != view)
@@ -172,7 +169,6 @@ public static class PhotonNetwork {
     }
 
     public static void Destroy(PhotonView targetView) => UnityEngine.Object.Destroy(targetView.gameObject);
-    public static void Destroy(GameObject targetGo) => UnityEngine.Object.Destroy(targetGo);
 
     // Gives the view that id, or a fresh one for 0 or an id held by another view, and makes it findable.
     internal static void Register(PhotonView view, int id) {

@@ -12,8 +12,7 @@ namespace UnityEngine {
 	public abstract class PropertyAttribute : Attribute { }
 
 	public sealed class TooltipAttribute : PropertyAttribute {
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+		public TooltipAttribute(string tooltip) { }
 	}
 
 	public sealed class MultilineAttribute : PropertyAttribute { }

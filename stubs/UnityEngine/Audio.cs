@@ -14,7 +14,6 @@ namespace UnityEngine {
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public float pitch { get; set; } = 1f;
-		public float volume { get; set; } = 1f;
 
 		public void Play() {
 			playing = clip != null;

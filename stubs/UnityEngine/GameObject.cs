@@ -8,8 +8,6 @@ namespace UnityEngine {
 		internal bool live;
 		bool active = true;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name) : this(name, true) { }
 
 		internal GameObject(string name, bool inScene) {

@@ -11,15 +11,7 @@ namespace UnityEngine {
 		public bool isTrigger { get; set; }
 
 		// The Rigidbody on this object or the nearest parent.
-		public Rigidbody attachedRigidbody {
-			get {
-				for (var t = transform; t != null; t = t.parentT) {
-					var body = t.gameObject.GetComponent<Rigidbody>();
-					if (body != null) return body;
-				}
-				return null;
-			}
-		}
+		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
 		internal virtual Vector3 boxCenter => Vector3.zero;
 		internal virtual Vector3 boxSize => Vector3.one;
@@ -59,7 +51,6 @@ namespace UnityEngine {
 
 	public class Collision {
 		public GameObject gameObject { get; internal set; }
-		public Collider collider { get; internal set; }
 	}
 
 	public struct Ray {
@@ -69,13 +60,10 @@ namespace UnityEngine {
 			this.origin = origin;
 			this.direction = direction.normalized;
 		}
-
-		public Vector3 GetPoint(float distance) => origin + direction * distance;
 	}
 
 	public struct RaycastHit {
 		public Collider collider { get; set; }
-		public Vector3 point { get; set; }
 		public float distance { get; set; }
 	}
 
@@ -97,7 +85,7 @@ namespace UnityEngine {
 				c.WorldBox(out var min, out var max);
 				if (!Intersect(ray, min, max, out float d) || d > maxDistance || (hit && d >= hitInfo.distance)) continue;
 				hit = true;
-				hitInfo = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
+				hitInfo = new RaycastHit { collider = c, distance = d };
 			}
 			return hit;
 		}
@@ -184,7 +172,7 @@ namespace UnityEngine {
 		// To every script on the collider's object, and on its Rigidbody's object when that is another one.
 		static void Deliver(Collider self, Collider other, string message) {
 			if (!self) return;
-			object arg = message == "OnCollisionEnter" ? new Collision { gameObject = other.gameObject, collider = other } : (object)other;
+			object arg = message == "OnCollisionEnter" ? new Collision { gameObject = other.gameObject } : (object)other;
 			var body = self.attachedRigidbody;
 			foreach (var go in body != null && body.gameObject != self.gameObject ? new[] { self.gameObject, body.gameObject } : new[] { self.gameObject }) {
 				if (!go.live || !go.activeInHierarchy) continue;

@@ -69,7 +69,6 @@ namespace UnityEngine {
 	public class Sprite : Object { }
 
 	public class TextAsset : Object {
-		public TextAsset() { }
 		public TextAsset(string text) { this.text = text; }
 		public string text { get; } = "";
 	}
@@ -119,7 +118,6 @@ namespace UnityEngine {
 		public EmissionModule emission => new EmissionModule(this);
 
 		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
 		public void Simulate(float t) => time = t;
 
 		public struct EmissionModule {

@@ -96,14 +96,6 @@ namespace UnityEngine.UI {
 			return true;
 		}
 
-		// Gives this object the UI focus.
-		public virtual void Select() {
-			EventSystem system = EventSystem.current;
-			if (system != null) {
-				system.SetSelectedGameObject(gameObject);
-			}
-		}
-
 		public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
 		public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
 		public virtual void OnPointerEnter(PointerEventData eventData) { pointerInside = true; }

@@ -11,14 +11,8 @@ namespace UnityEngine.EventSystems {
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 	public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
-	public abstract class AbstractEventData { }
-
-	public class BaseEventData : AbstractEventData {
-		protected readonly EventSystem eventSystem;
-
-		public BaseEventData(EventSystem eventSystem) {
-			this.eventSystem = eventSystem;
-		}
+	public class BaseEventData {
+		public BaseEventData(EventSystem eventSystem) { }
 	}
 
 	public class PointerEventData : BaseEventData {

@@ -23,38 +23,22 @@ public class ChallengeTests : EngineTest
         public Image[] Stars; public LevelPreviewButton Preview;
     }
 
-    static T Wire<T>(T target, params object[] fields)
-    {
-        for (int i = 0; i < fields.Length; i += 2)
-        {
-            Wiring.Set(target, (string)fields[i], fields[i + 1]);
-        }
-        return target;
-    }
-
     static T Make<T>(Transform parent, string name = "") where T : Component => Wiring.Make<T>(name, parent);
 
-    static GameObject Obj(string name, Transform parent, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.SetActive(active);
-        return go;
-    }
+    static GameObject Obj(string name, Transform parent, bool active = true) => Wiring.Make<Transform>(name, parent, active).gameObject;
 
     static MenuScene BuildMenu()
     {
         var s = new MenuScene();
-        var canvas = Obj("Canvas", null, false).transform;
-        Make<EventSystem>(canvas);
-        Wire(Make<ScreenWipe>(canvas), "cover", Make<CanvasGroup>(canvas), "messageText", s.Wipe = Make<Text>(canvas));
+        var canvas = Root();
+        s.Wipe = Scenes.MakeScreenWipe(canvas).GetComponentInChildren<Text>();
 
         var menu = Obj("ChallengeMenu", canvas, false);
         menu.AddComponent<RectTransform>();
         s.Menu = menu.AddComponent<ChallengeMenu>();
         var list = (s.List = Obj("LevelSelect", menu.transform)).transform;
         s.Selector = Make<OptionSelector>(list);
-        Wire(s.Selector, "text", s.Label = Make<Text>(s.Selector.transform));
+        Wiring.Set(s.Selector, "text", s.Label = Make<Text>(s.Selector.transform));
         s.NormalStars = Obj("Stars", list);
         s.Total = Make<Text>(s.NormalStars.transform);
         s.Group = Make<Text>(s.NormalStars.transform);
@@ -64,7 +48,7 @@ public class ChallengeTests : EngineTest
         var b = Obj("LevelButton", s.Buttons, false).transform;
         b.gameObject.AddComponent<Button>();
         GameObject lockPanel;
-        var template = Wire(b.gameObject.AddComponent<ChallengeLevelSelectButton>(), "buttonText", Make<Text>(b),
+        var template = Wiring.Set(b.gameObject.AddComponent<ChallengeLevelSelectButton>(), "buttonText", Make<Text>(b),
             "levelNumberText", Make<Text>(b), "trophyStar", Make<Image>(b), "coinStar", Make<Image>(b), "timeStar", Make<Image>(b),
             "completedColour", Done, "uncompletedColour", Grey, "infoCanvasGroup", Make<CanvasGroup>(b),
             "lockPanel", lockPanel = Obj("Lock", b, false), "starCountRequiredText", Make<Text>(lockPanel.transform));
@@ -72,21 +56,21 @@ public class ChallengeTests : EngineTest
         var p = (s.Page = Obj("Details", menu.transform, false)).transform;
         s.Start = Make<Button>(p);
         s.Back = Make<Button>(p);
-        s.Preview = Wire(Make<LevelPreviewButton>(p), "previewImage", Make<RawImage>(p));
+        s.Preview = Wiring.Set(Make<LevelPreviewButton>(p), "previewImage", Make<RawImage>(p));
         s.Rows = Obj("Traps", p).transform;
         var row = Obj("TrapRow", s.Rows, false).transform;
-        var rowTemplate = Wire(row.gameObject.AddComponent<ChallengeTrapInfo>(), "trapIcon", Make<Image>(row), "trapInfo", Make<Text>(row));
+        var rowTemplate = Wiring.Set(row.gameObject.AddComponent<ChallengeTrapInfo>(), "trapIcon", Make<Image>(row), "trapInfo", Make<Text>(row));
         s.Stars = new[] { Make<Image>(p), Make<Image>(p), Make<Image>(p) };
-        var details = Wire(s.Page.AddComponent<ChallengeLevelDetails>(), "levelNameText", s.Name = Make<Text>(p),
+        var details = Wiring.Set(s.Page.AddComponent<ChallengeLevelDetails>(), "levelNameText", s.Name = Make<Text>(p),
             "authorText", s.Author = Make<Text>(p), "coinsObjectiveText", s.Coins = Make<Text>(p), "timeText", s.Time = Make<Text>(p),
             "personalBestText", s.Best = Make<Text>(p), "finishedStar", s.Stars[0], "coinsStar", s.Stars[1], "timeStar", s.Stars[2],
             "startButton", s.Start, "levelPreview", s.Preview, "trapInfoTemplate", rowTemplate,
             "completedStarColour", Done, "uncompletedStarColour", Grey);
 
-        Wire(s.Menu, "levelSelectMenu", s.List, "levelDetailsMenu", s.Page, "levelDetails", details, "backButton", s.Back,
+        Wiring.Set(s.Menu, "levelSelectMenu", s.List, "levelDetailsMenu", s.Page, "levelDetails", details, "backButton", s.Back,
             "levelButtonTemplate", template, "typeSelector", s.Selector, "totalStarText", s.Total, "currentGroupStarText", s.Group,
             "normalStarGroup", s.NormalStars, "workshopStarGroup", s.WorkshopStars, "totalWorkshopStarCount", s.Workshop);
-        Wire(Make<MenuManager>(canvas), "startingMenu", s.Menu);
+        Wiring.Set(Make<MenuManager>(canvas), "startingMenu", s.Menu);
         canvas.gameObject.SetActive(true);
         Engine.Run(0.5f);
         return s;
@@ -277,11 +261,11 @@ public class ChallengeTests : EngineTest
     // The awards page: its modal window is inactive until shown.
     static InfoModalWindow BuildAwards()
     {
-        var canvas = Obj("Canvas", null, false).transform;
+        var canvas = Root();
         var w = Obj("InfoWindow", canvas, false).transform;
-        var window = Wire(w.gameObject.AddComponent<InfoModalWindow>(), "titleText", Make<Text>(w), "detailText", Make<Text>(w),
+        var window = Wiring.Set(w.gameObject.AddComponent<InfoModalWindow>(), "titleText", Make<Text>(w), "detailText", Make<Text>(w),
             "buttonText", Make<Text>(w), "image", Make<Image>(w), "closeButton", Make<Button>(w));
-        Wire(Make<CongratulationsPageDisplays>(canvas), "infoModalWindow", window, "crownImage", new Sprite { name = "Crown" }, "trophyImage", new Sprite { name = "Trophy" });
+        Wiring.Set(Make<CongratulationsPageDisplays>(canvas), "infoModalWindow", window, "crownImage", new Sprite { name = "Crown" }, "trophyImage", new Sprite { name = "Trophy" });
         canvas.gameObject.SetActive(true);
         Engine.Step();
         return window;

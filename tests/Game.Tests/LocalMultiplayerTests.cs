@@ -30,24 +30,23 @@ namespace com.lordelix.TIAD.Tests
         {
             var joiner = Wiring.Make<PlayerJoiner>("PlayerJoiner");
             var joinUI = Wiring.Make<PlayerJoinUI>("PlayerJoinUI");
-            pressToJoin = new GameObject("PressToJoin");
-            pressToJoin.transform.SetParent(joinUI.transform);
+            pressToJoin = Wiring.Make<Transform>("PressToJoin", joinUI.transform).gameObject;
             Wiring.Set(joiner, "playerJoinUI", joinUI);
             Wiring.Set(joiner, "playerPrefab", Resources.Load<GameObject>(Scenes.PlayerPrefab));
             Wiring.Set(joinUI, "playerJoiner", joiner);
             Wiring.Set(joinUI, "pressToJoin", pressToJoin);
 
-            var select = Template<PlayerSelectPanelUI>("PlayerSelect", joinUI.transform);
+            var select = Wiring.Make<PlayerSelectPanelUI>("PlayerSelect", joinUI.transform, false);
             Wiring.Set(select, "container", Wiring.Make<RectTransform>("Container", select.transform));
             Wiring.Set(select, "nameFields", Names(select.transform));
             Wiring.Set(joinUI, "playerPanelUI", select);
 
-            var menu = Template<LocalMultiplayerCustomiseUI>("Customise", Object.FindObjectOfType<PlayerPanel>().transform);
+            var menu = Wiring.Make<LocalMultiplayerCustomiseUI>("Customise", Object.FindObjectOfType<PlayerPanel>().transform, false);
             Wiring.Set(menu, "container", Wiring.Make<RectTransform>("Container", menu.transform));
             Wiring.Set(menu, "listContainer", Wiring.Make<RectTransform>("List", menu.transform));
             Wiring.Set(menu, "nameFields", Names(menu.transform));
             Wiring.Set(menu, "playerJoiner", joiner);
-            Wiring.Set(menu, "arrows", new[] { Child("Left", menu.transform), Child("Right", menu.transform) });
+            Wiring.Set(menu, "arrows", new[] { Wiring.Make<Transform>("Left", menu.transform).gameObject, Wiring.Make<Transform>("Right", menu.transform).gameObject });
             Wiring.Set(menu, "colourBar", Wiring.Make<Image>("ColourBar", menu.transform));
             var prompt = Wiring.Make<UIButtonPrompt>("Prompt", menu.transform);
             Wiring.Set(prompt, "targetAction", GameInput.ButtonAction.ShowCharacterCustomise);
@@ -55,20 +54,6 @@ namespace com.lordelix.TIAD.Tests
             Wiring.Set(prompt, "keyText", Wiring.Make<Text>("Key", prompt.transform));
             Wiring.Set(menu, "prompt", prompt);
             Wiring.Set(joinUI, "customiseUI", menu);
-        }
-
-        private static T Template<T>(string name, Transform parent) where T : Component
-        {
-            var go = Child(name, parent);
-            go.SetActive(false);
-            return go.AddComponent<T>();
-        }
-
-        private static GameObject Child(string name, Transform parent)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            return go;
         }
 
         private static Text[] Names(Transform parent) =>
@@ -85,17 +70,6 @@ namespace com.lordelix.TIAD.Tests
             InputManager.AttachDevice(pad);
             Engine.Step();
             return pad;
-        }
-
-        private static void Press(InputDevice pad, InputControlType control, int times = 1)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                pad.Press(control);
-                Engine.Step();
-                pad.Release(control);
-                Engine.Step();
-            }
         }
 
         private static void Key(KeyCode key)

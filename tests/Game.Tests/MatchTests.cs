@@ -294,9 +294,8 @@ namespace com.lordelix.TIAD.Tests
         [Fact]
         public void RestartRemovesQueuedTrapsKeepsStartsApartElseRandom_OriginWhenNone_PlayersSortedWithoutDestroyed()
         {
-            PhotonView world = new GameObject("GameController").AddComponent<PhotonView>();
-            world.gameObject.AddComponent<GameController>();
-            new GameObject("TrapRemovalManager").AddComponent<TrapRemovalManager>();
+            PhotonView world = Scenes.MakeController<GameController>().photonView;
+            Wiring.Make<TrapRemovalManager>("TrapRemovalManager");
             Vector3[] starts = { Vector3.zero, new Vector3(0.5f, 0, 0), new Vector3(4, 0, 0) };
             foreach (Vector3 start in starts)
             {

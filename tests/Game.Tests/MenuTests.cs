@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
+using com.lordelix.TIAD.Example;
 using com.lordelix.TIAD.UI;
 using InControl;
 using UnityEngine;
@@ -15,24 +16,6 @@ using State = com.lordelix.TIAD.GameController.GameState;
 
 namespace com.lordelix.TIAD.Tests {
 	public class MenuTests : EngineTest {
-		// Scene objects are made under an inactive root and wired before it wakes, as a scene file loads.
-		internal static Transform Root() {
-			var root = new GameObject("Canvas");
-			root.SetActive(false);
-			Make<EventSystem>("EventSystem", root.transform);
-			return root.transform;
-		}
-
-		// Sets serialized fields by name, as the scene file holds them.
-		internal static T Wire<T>(T target, params object[] fields) {
-			for (int i = 0; i < fields.Length; i += 2) {
-				Set(target, (string)fields[i], fields[i + 1]);
-			}
-			return target;
-		}
-
-		internal static void Near(float expected, float actual) => Assert.Equal(expected, actual, 3);
-
 		static void Near(Color expected, Color actual) => Assert.Equal(expected.ToString() + expected.a, actual.ToString() + actual.a);
 
 		static T Menu<T>(string name, Transform parent) where T : BaseMenu {
@@ -45,10 +28,7 @@ namespace com.lordelix.TIAD.Tests {
 			GameObject go = Make<Button>(name, parent).gameObject;
 			go.AddComponent<Image>();
 			go.AddComponent<Shadow>();
-			GameObject glow = new GameObject("Glow");
-			glow.transform.SetParent(go.transform, false);
-			glow.SetActive(false);
-			Set(go.AddComponent<SelectableAnimation>(), "highlight", glow);
+			Set(go.AddComponent<SelectableAnimation>(), "highlight", Make<Transform>("Glow", go.transform, false).gameObject);
 			return Set(go.AddComponent<OpenMenuButton>(), "menu", menu);
 		}
 
@@ -62,7 +42,7 @@ namespace com.lordelix.TIAD.Tests {
 			Set(MenuButton("Back", credits.transform, main), "IsBackButton", true);
 			var text = Make<Text>("Text", credits.transform);
 			var scroll = Make<ScrollRect>("Scroll", credits.transform);
-			Wire(credits, "text", text, "creditsFile", new TextAsset("Made by us"), "scrollRect", scroll);
+			Set(credits, "text", text, "creditsFile", new TextAsset("Made by us"), "scrollRect", scroll);
 			Set(manager, "startingMenu", main);
 			credits.gameObject.SetActive(false);
 			var version = Make<Text>("Version", root);
@@ -103,9 +83,7 @@ namespace com.lordelix.TIAD.Tests {
 			Near(1.06f, open.transform.localScale.x);
 
 			// The back button fires on the pad's Action2.
-			pad.Press(InputControlType.Action2);
-			Engine.Step();
-			pad.Release(InputControlType.Action2);
+			Press(pad, InputControlType.Action2);
 			Engine.Run(0.5f);
 			Assert.True(main.gameObject.activeSelf && !credits.gameObject.activeSelf);
 			Near(1f, open.transform.localScale.x);
@@ -123,7 +101,7 @@ namespace com.lordelix.TIAD.Tests {
 			var close = Make<Button>("Close", group.transform);
 			var icon = Make<Image>("Icon", group.transform);
 			Sprite[] sprites = { new Sprite(), new Sprite() };
-			var dialog = Wire(group.gameObject.AddComponent<BasicTextDialog>(), "dialogText", text, "closeButton", close, "iconImage", icon, "typeSprites", sprites);
+			var dialog = Set(group.gameObject.AddComponent<BasicTextDialog>(), "dialogText", text, "closeButton", close, "iconImage", icon, "typeSprites", sprites);
 			root.gameObject.SetActive(true);
 			Engine.Step();
 			Assert.False(dialog.gameObject.activeSelf);
@@ -154,7 +132,7 @@ namespace com.lordelix.TIAD.Tests {
 			var field = Make<Text>("Field", box.transform);
 			var ok = Make<Button>("OK", window.transform);
 			var cancel = Make<Button>("Cancel", window.transform);
-			Wire(window, "helpText", help, "okButton", ok, "cancelButton", cancel, "textInputField", field, "menuCanvasGroup", menu, "textFieldBox", box.gameObject);
+			Set(window, "helpText", help, "okButton", ok, "cancelButton", cancel, "textInputField", field, "menuCanvasGroup", menu, "textFieldBox", box.gameObject);
 			window.gameObject.SetActive(false);
 			root.gameObject.SetActive(true);
 			Engine.Step();
@@ -204,15 +182,13 @@ namespace com.lordelix.TIAD.Tests {
 		// A new run of the game: the history is read again from Tutorials.xml.
 		static TutorialSystem Tutorials(params TutorialSystem.TutorialConfig[] configs) {
 			typeof(TutorialSystem).GetField("tutorialHistory", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			var gc = new GameObject("GameController");
-			gc.AddComponent<PhotonView>();
-			gc.AddComponent<GameController>();
-			new GameObject("Wipe").AddComponent<ScreenWipe>();
+			Scenes.MakeController<GameController>();
+			Scenes.MakeScreenWipe();
 			Transform root = Root();
 			var panel = Make<TutorialPanel>("Panel", root);
-			Wire(panel, "titleText", Make<Text>("Title", panel.transform), "bodyText", Make<Text>("Body", panel.transform), "image", Make<Image>("Image", panel.transform));
+			Set(panel, "titleText", Make<Text>("Title", panel.transform), "bodyText", Make<Text>("Body", panel.transform), "image", Make<Image>("Image", panel.transform));
 			panel.gameObject.SetActive(false);
-			var system = Wire(root.gameObject.AddComponent<TutorialSystem>(), "panelTemplate", panel, "tutorials", configs);
+			var system = Set(root.gameObject.AddComponent<TutorialSystem>(), "panelTemplate", panel, "tutorials", configs);
 			root.gameObject.SetActive(true);
 			Engine.Run(2f / 60);
 			return system;
@@ -290,7 +266,7 @@ namespace com.lordelix.TIAD.Tests {
 			var video = Make<PlayVideo>("Video", root);
 			var image = Make<RawImage>("Image", video.transform);
 			var title = Make<Text>("Title", video.transform);
-			Wire(video, "image", image, "titleText", title, "looping", false);
+			Set(video, "image", image, "titleText", title, "looping", false);
 			video.gameObject.SetActive(false);
 			root.gameObject.SetActive(true);
 			var clip = new MovieTexture { duration = 3, audioClip = new AudioClip { length = 3 } };
@@ -332,7 +308,7 @@ namespace com.lordelix.TIAD.Tests {
 
 		static WaitingForGamePlayerInfo Card(Transform root) {
 			var card = Make<WaitingForGamePlayerInfo>("Card", root);
-			return Wire(card, "playerNameText", Make<Text>("Name", card.transform), "playerPortrait", Make<RawImage>("Portrait", card.transform), "backgroundImage", Make<Image>("Background", card.transform));
+			return Set(card, "playerNameText", Make<Text>("Name", card.transform), "playerPortrait", Make<RawImage>("Portrait", card.transform), "backgroundImage", Make<Image>("Background", card.transform));
 		}
 
 		[Fact]

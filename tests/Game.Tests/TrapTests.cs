@@ -15,16 +15,14 @@ public abstract class TrapScene : EngineTest
     // One tile per character: . void, f floor, w wall, l lava, ~ water, s start.
     protected void Scene(string row)
     {
-        var gc = new GameObject("GameController");
-        gc.AddComponent<PhotonView>();
-        game = gc.AddComponent<GameController>();
-        gc.AddComponent<CharacterGameState>();
-        gc.AddComponent<ReplaySystem>();
+        game = Scenes.MakeController<GameController>();
+        game.gameObject.AddComponent<CharacterGameState>();
+        game.gameObject.AddComponent<ReplaySystem>();
         Wiring.Make<TrapRemovalManager>("TrapRemovalManager");
         var tiles = new byte[1, row.Length];
         for (int i = 0; i < row.Length; i++) tiles[0, i] = (byte)".fwl~gs".IndexOf(row[i]);
         new GameObject("Level").AddComponent<LevelGeneration>().GenerateNextLevel(new LevelData("row", tiles, LevelGeneration.TileSet.Grass), true);
-        Resources.Register(Scenes.PlayerPrefab, Scenes.MakePlayer());
+        Scenes.Register();
         Step();
     }
 
@@ -163,7 +161,6 @@ public class TrapPlacementTests : TrapScene
         Assert.DoesNotContain(pit, TrapPlacementModel.PlacedTraps);
 
         // A level's trap: its marker spawns it snapped, owned by the world, dropping in from below.
-        Prefabs.Get(TrapType.Speed);
         var marker = new GameObject("Trap Speed instantiator") { tag = Tags.TrapInstantiators };
         marker.transform.position = new Vector3(3.4f, 3f, -0.3f);
         var spawner = marker.AddComponent<TrapInstantiator>();

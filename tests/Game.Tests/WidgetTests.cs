@@ -8,7 +8,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static com.lordelix.TIAD.Example.Wiring;
-using static com.lordelix.TIAD.Tests.MenuTests;
 
 namespace com.lordelix.TIAD.Tests {
 	public class WidgetTests : EngineTest {
@@ -17,16 +16,10 @@ namespace com.lordelix.TIAD.Tests {
 		static OptionSelector Selector(bool canSubmit) {
 			Transform root = Root();
 			var selector = Make<RectTransform>("Selector", root).gameObject.AddComponent<OptionSelector>();
-			Wire(selector, "text", Make<Text>("Text", selector.transform), "canSubmit", canSubmit);
+			Set(selector, "text", Make<Text>("Text", selector.transform), "canSubmit", canSubmit);
 			root.gameObject.SetActive(true);
 			selector.AddOptions(new List<string> { "A", "B", "C" });
 			return selector;
-		}
-
-		static void Tap(InputDevice pad, InputControlType control) {
-			pad.Press(control);
-			Engine.Step();
-			pad.Release(control);
 		}
 
 		[Fact]
@@ -37,14 +30,14 @@ namespace com.lordelix.TIAD.Tests {
 			var pad = new InputDevice("Xbox Controller");
 			InputManager.AttachDevice(pad);
 			EventSystem.current.SetSelectedGameObject(selector.gameObject);
-			Tap(pad, InputControlType.DPadRight);
+			Press(pad, InputControlType.DPadRight);
 			Assert.Equal(0, selector.value);
 			Engine.Run(0.2f);
-			Tap(pad, InputControlType.DPadRight);
+			Press(pad, InputControlType.DPadRight);
 			Assert.Equal("B", selector.GetComponentInChildren<Text>().text);
-			Tap(pad, InputControlType.LeftStickLeft);
+			Press(pad, InputControlType.LeftStickLeft);
 			Assert.Equal(0, selector.value);
-			Tap(pad, InputControlType.Action1);
+			Press(pad, InputControlType.Action1);
 			Assert.Equal(new[] { 0 }, submitted);
 		}
 
@@ -84,7 +77,7 @@ namespace com.lordelix.TIAD.Tests {
 
 		UIButtonPrompt Prompt(Transform root, bool alternate = false, KeyCode over = KeyCode.None, bool cycle = false) {
 			var prompt = Make<UIButtonPrompt>("Prompt", root);
-			return Wire(prompt, "buttonImage", Make<Image>("Icon", prompt.transform), "keyText", Make<Text>("Key", prompt.transform), "xboxSprite", xbox, "psSprite", ps,
+			return Set(prompt, "buttonImage", Make<Image>("Icon", prompt.transform), "keyText", Make<Text>("Key", prompt.transform), "xboxSprite", xbox, "psSprite", ps,
 				"keyImage", key, "mouse0Image", mouse0, "mouse1Image", mouse1, "showAlternateKeyboard", alternate, "keyCodeOverride", over, "showAllCycle", cycle, "showAllAttachedDevices", cycle);
 		}
 
@@ -138,7 +131,7 @@ namespace com.lordelix.TIAD.Tests {
 			element.minWidth = 10;
 			element.preferredHeight = 20;
 			var scaling = rect.gameObject.AddComponent<UIPlatformScaling>();
-			Wire(scaling, "rectScalar", new Vector2(1.25f, 2f), "layoutElementScalar", new Vector2(2f, 3f));
+			Set(scaling, "rectScalar", new Vector2(1.25f, 2f), "layoutElementScalar", new Vector2(2f, 3f));
 			Application.isMobilePlatform = mobile;
 			try {
 				root.gameObject.SetActive(true);
