@@ -162,15 +162,25 @@ namespace com.lordelix.TIAD.Example
             return trap.gameObject;
         }
 
-        // A pit: the trigger on the root, and a solid floor resting at local y -0.4 that sinks and shrinks away.
+        // A pit: the trigger on the root, a solid floor in the tile's place resting at local y -0.4 that sinks
+        // and shrinks away, and the kill zone below it.
         static T Pit<T>(TrapType type) where T : PitTrap
         {
             var trap = Root<T>(type);
             var floor = Child(trap.transform, "Floor", new Vector3(0f, -0.4f, 0f));
             Model(floor, "FloorModel");
-            Wiring.Set(trap, "floorTransform", floor, "trapCollider", Box(floor, false, new Vector3(1f, 0.2f, 1f)),
+            Wiring.Set(trap, "floorTransform", floor, "trapCollider", Box(floor, false, Vector3.one, new Vector3(0f, 0.4f, 0f)),
                 "disappearSound", Sound(trap, "Disappear"), "clearTrapIgnoreAngle", true);
+            KillZone(trap.transform);
             return trap;
+        }
+
+        // What falls through the trap's floor dies by the trap.
+        static void KillZone(Transform trap)
+        {
+            Transform zone = Child(trap, "KillZone", new Vector3(0f, -1f, 0f));
+            Box(zone, true, new Vector3(0.9f, 1f, 0.9f));
+            Wiring.Set(zone.gameObject.AddComponent<KillTouch>(), "active", true);
         }
 
         static GameObject Lava()
@@ -193,11 +203,12 @@ namespace com.lordelix.TIAD.Example
             right.localRotation = Quaternion.Euler(270f, 180f, 0f);
             var blocked = Child(t, "BlockedArea");
             Box(blocked, true, new Vector3(0.9f, 1f, 0.9f), new Vector3(0f, 0.5f, 0f));
-            Wiring.Set(trap, "floorCollider", Box(Child(t, "DoorFloor"), false, new Vector3(1f, 0.1f, 1f)),
+            Wiring.Set(trap, "floorCollider", Box(Child(t, "DoorFloor"), false, Vector3.one),
                 "leftDoorTransform", left, "rightDoorTransform", right,
                 "blockedTriggerArea", blocked.gameObject.AddComponent<TriggerArea>(),
                 "openSound", Sound(trap, "Open"), "closeSound", Sound(trap, "Close"), "clearTrapIgnoreAngle", true,
                 "doorColourSwapMeshRenderers", new[] { Model(left, "LeftModel", 2), Model(right, "RightModel", 2) });
+            KillZone(t);
             return trap.gameObject;
         }
 
@@ -222,7 +233,8 @@ namespace com.lordelix.TIAD.Example
             var floor = Child(trap.transform, "Platform");
             floor.localScale = new Vector3(1f, 0.2f, 1f);
             Model(floor, "PlatformModel");
-            Wiring.Set(trap, "floorTransform", floor, "trapCollider", Box(floor, false, Vector3.one),
+            // As tall as a tile once scaled to the platform's 0.2.
+            Wiring.Set(trap, "floorTransform", floor, "trapCollider", Box(floor, false, new Vector3(1f, 5f, 1f)),
                 "appearSound", Sound(trap, "Appear"), "disappearSound", Sound(trap, "Disappear"),
                 "timesToTrigger", -1, "clearTrapIgnoreAngle", true);
             return trap.gameObject;
@@ -232,6 +244,7 @@ namespace com.lordelix.TIAD.Example
         {
             var trap = Root<T>(type);
             Wiring.Set(trap, "particles", new[] { Particles(trap.transform, "Sparkles") }, "clearTrapIgnoreAngle", true);
+            Box(Child(trap.transform, "Floor"), false, Vector3.one);
             return trap.gameObject;
         }
 
@@ -240,6 +253,7 @@ namespace com.lordelix.TIAD.Example
             var trap = Root<SlowTrap>(TrapType.Slow);
             Wiring.Set(trap, "gooLayer", Child(trap.transform, "Goo", default, false), "foliageTransform", Child(trap.transform, "Foliage"),
                 "clearTrapIgnoreAngle", true);
+            Box(Child(trap.transform, "Floor"), false, Vector3.one);
             return trap.gameObject;
         }
 
@@ -247,6 +261,10 @@ namespace com.lordelix.TIAD.Example
         static GameObject BouncePath()
         {
             var trap = Root<BouncePath>(TrapType.BouncePath, false);
+            // A slab whose top is level with the tiles' tops.
+            var box = trap.GetComponent<BoxCollider>();
+            box.center = new Vector3(0f, -0.1f, 0f);
+            box.size = new Vector3(0.9f, 0.2f, 0.9f);
             Wiring.Set(trap, "time", 2f, "dontClearLava", true, "replacedByDistanceCheck", false);
             return trap.gameObject;
         }

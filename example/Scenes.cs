@@ -1,5 +1,6 @@
 using com.lordelix.TIAD.UI;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 
 namespace com.lordelix.TIAD.Example
@@ -40,6 +41,15 @@ namespace com.lordelix.TIAD.Example
         public static void BuildLobby()
         {
             BuildCommon();
+            // The lobby's floor, with four start points on it.
+            var floor = new GameObject("LobbyFloor") { layer = LayerMask.NameToLayer(Layers.Floor) };
+            floor.transform.position = new Vector3(5f, 0f, 5f);
+            floor.AddComponent<BoxCollider>().size = new Vector3(6f, 1f, 6f);
+            for (int i = 0; i < 4; i++)
+            {
+                new GameObject("Start " + i) { transform = { position = new Vector3(4f + i, 0.5f, 5f) } }.AddComponent<NetworkStartPosition>();
+            }
+
             GameObject controller = MakeController<LobbyGameController>().gameObject;
             var lobby = controller.AddComponent<LobbyCharacterGameState>();
             Wiring.Set(lobby, "readyButton", MakeReadyButton());
@@ -91,6 +101,7 @@ namespace com.lordelix.TIAD.Example
                 podiums[i] = new GameObject("Podium " + (i + 1));
                 podiums[i].transform.SetParent(podiumArea);
                 podiums[i].transform.position = new Vector3(i * 2f, 0f, 20f);
+                podiums[i].AddComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
                 positions[i] = new GameObject("PlayerPosition " + (i + 1)).transform;
                 positions[i].SetParent(podiums[i].transform);
                 positions[i].localPosition = new Vector3(0f, 1f, 0f);

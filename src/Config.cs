@@ -62,6 +62,10 @@ namespace com.lordelix.TIAD
             [XmlAttribute] public KeyCode ForwardKeyAlt;
             [XmlAttribute] public KeyCode BackwardKey;
             [XmlAttribute] public KeyCode BackwardKeyAlt;
+            [XmlAttribute] public KeyCode LeftKey;
+            [XmlAttribute] public KeyCode LeftKeyAlt;
+            [XmlAttribute] public KeyCode RightKey;
+            [XmlAttribute] public KeyCode RightKeyAlt;
             [XmlAttribute] public KeyCode CancelTrap;
             [XmlAttribute] public KeyCode CancelTrapAlt;
             [XmlAttribute] public KeyCode PlaceTrap;

@@ -6,6 +6,7 @@ namespace com.lordelix.TIAD {
     /// it belongs to. A character already inside when it becomes active is killed then.
     /// </summary>
     public class KillTouch : TriggerArea {
+        [SerializeField]
         bool active;
 
         public bool Active {

@@ -48,7 +48,7 @@ namespace com.lordelix.TIAD
             }
         }
 
-        // Tiles start this far below and rise into place, so a new level builds up on screen.
+        // Tiles sink this far when the level is taken down.
         private const float HiddenDepth = -10f;
 
         public static LevelGeneration Instance { get; private set; }
@@ -92,8 +92,7 @@ namespace com.lordelix.TIAD
         }
 
         /// <summary>
-        /// In the editor, and for late joiners, the tiles are placed at once; otherwise they rise
-        /// into place row by row within two seconds.
+        /// The tiles are placed at once, so that the level's traps find the tiles they stand on.
         /// </summary>
         public void GenerateNextLevel(LevelData data, bool isEditor)
         {
@@ -107,12 +106,7 @@ namespace com.lordelix.TIAD
             {
                 for (int col = 0; col < tiles.GetLength(1); ++col)
                 {
-                    GameObject tile = CreateTile((Tile)tiles[row, col], col, row);
-                    if (tile != null && !isEditor)
-                    {
-                        tile.transform.position = new Vector3(col, HiddenDepth, row);
-                        tile.transform.DOMoveY(0f, 1f).SetEase(Ease.OutBack).SetDelay(row * 0.05f);
-                    }
+                    CreateTile((Tile)tiles[row, col], col, row);
                 }
             }
 
@@ -121,17 +115,18 @@ namespace com.lordelix.TIAD
             CurrentTileset = data.TileSet;
         }
 
-        private GameObject CreateTile(Tile type, int x, int y)
+        private void CreateTile(Tile type, int x, int y)
         {
             if (type == Tile.Empty)
             {
-                return null;
+                return;
             }
 
-            var tile = new GameObject(type + " " + x + "," + y);
+            // Tagged as the traps are: a trap placed on a tile takes its place.
+            var tile = new GameObject(type + " " + x + "," + y) { tag = Tags.Trap };
             tile.transform.SetParent(levelRoot.transform);
             tile.transform.position = new Vector3(x, 0f, y);
-            var box = tile.AddComponent<BoxCollider>();
+            tile.AddComponent<BoxCollider>();
             tile.AddComponent<TileIdentifier>().TileType = type;
 
             switch (type)
@@ -143,7 +138,11 @@ namespace com.lordelix.TIAD
                     tile.AddComponent<BaseFloor>().CanBuildOn = type == Tile.Floor;
                     if (type == Tile.Start)
                     {
-                        tile.AddComponent<NetworkStartPosition>();
+                        // Players are placed on the tile's top.
+                        var start = new GameObject("Start");
+                        start.transform.SetParent(tile.transform, false);
+                        start.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+                        start.AddComponent<NetworkStartPosition>();
                     }
                     break;
                 case Tile.Wall:
@@ -156,15 +155,15 @@ namespace com.lordelix.TIAD
                     tile.layer = LayerMask.NameToLayer(Layers.Floor);
                     break;
                 case Tile.Goal:
+                    // Stood on like the floor, with a trigger for the finish.
                     tile.layer = LayerMask.NameToLayer(Layers.OtherTiles);
-                    box.isTrigger = true;
+                    tile.AddComponent<BoxCollider>().isTrigger = true;
                     tile.AddComponent<GoalTrigger>();
                     break;
                 default:
                     tile.layer = LayerMask.NameToLayer(Layers.OtherTiles);
                     break;
             }
-            return tile;
         }
 
         /// <summary>

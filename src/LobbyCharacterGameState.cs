@@ -247,6 +247,12 @@ namespace com.lordelix.TIAD
 
 		public override void OnNetPlayerCreated(GameObject player)
 		{
+			// A player made after the lobby began is placed and started as EnterState does.
+			if(ActiveState && (PhotonNetwork.isMasterClient || PhotonNetwork.offlineMode))
+			{
+				GameScripts.RespawnPlayer(player, new LevelGeneration.LevelBoundaries(), true);
+				ExecuteEvents.Execute<ICharacterStateHandler>(player, null, (x, y) => x.OnGameStart());
+			}
 			// Mirrors the hide rule: the button appears once a second local player exists.
 			if(GameController.IsLocalMultiplayer && GetPlayerCount() == 2)
 			{

@@ -16,8 +16,7 @@ namespace com.lordelix.TIAD {
             public event Action OnDeviceChanged;
 
             public InputMap(InputDevice device) {
-                InputActions = new PlayerInputActions();
-                InputActions.Device = device;
+                InputActions = new PlayerInputActions(device);
             }
         }
 

@@ -1,9 +1,10 @@
 namespace com.lordelix.TIAD {
     using InControl;
+    using UnityEngine;
 
     /// <summary>
-    /// One local player's pad actions. Device is the pad the player joined with (null for the
-    /// keyboard player).
+    /// One player's pad actions. Device is the pad the player joined with; a set with no device
+    /// (the keyboard player, or the online player) also answers to the configured keys.
     /// </summary>
     public class PlayerInputActions : PlayerActionSet {
         public readonly PlayerAction Up;
@@ -14,7 +15,8 @@ namespace com.lordelix.TIAD {
         public readonly PlayerAction NextTrap;
         public readonly PlayerAction ShowCustomise;
 
-        public PlayerInputActions() {
+        public PlayerInputActions(InputDevice device) {
+            Device = device;
             Up = CreatePlayerAction("Up");
             Up.AddDefaultBinding(InputControlType.DPadUp);
             Up.AddDefaultBinding(InputControlType.LeftStickUp);
@@ -33,6 +35,19 @@ namespace com.lordelix.TIAD {
             NextTrap.AddDefaultBinding(InputControlType.Action3);
             ShowCustomise = CreatePlayerAction("ShowCustomise");
             ShowCustomise.AddDefaultBinding(InputControlType.Action4);
+
+            if (device == null) {
+                var keys = Config.User.Keys;
+                Bind(Up, keys.ForwardKey, keys.ForwardKeyAlt);
+                Bind(Down, keys.BackwardKey, keys.BackwardKeyAlt);
+                Bind(Left, keys.LeftKey, keys.LeftKeyAlt);
+                Bind(Right, keys.RightKey, keys.RightKeyAlt);
+            }
+        }
+
+        static void Bind(PlayerAction action, KeyCode key, KeyCode alt) {
+            action.AddDefaultBinding(key);
+            action.AddDefaultBinding(alt);
         }
     }
 }

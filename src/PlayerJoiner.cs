@@ -97,7 +97,6 @@ namespace com.lordelix.TIAD {
             customise.LocalPlayerProfileIndex = profileIndex;
 
             var map = LocalPlayerInputs.MapDevice(player, device);
-            GameScripts.RespawnPlayer(player, new LevelGeneration.LevelBoundaries(), true);
             playerJoinUI.ShowPlayerCustomiseUI(map, customise);
         }
 

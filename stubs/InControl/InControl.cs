@@ -156,14 +156,18 @@ namespace InControl {
         internal InputDevice ListenedDevice => Device ?? InputManager.ActiveDevice;
     }
 
+    // Bound to controls of the set's device and to keyboard keys.
     public class PlayerAction {
         private readonly List<InputControlType> bindings = new List<InputControlType>();
+        private readonly List<KeyCode> keys = new List<KeyCode>();
         private readonly PlayerActionSet owner;
 
         internal PlayerAction(PlayerActionSet owner) => this.owner = owner;
 
         public void AddDefaultBinding(InputControlType control) => bindings.Add(control);
+        public void AddDefaultBinding(KeyCode key) => keys.Add(key);
 
-        public bool WasPressed => bindings.Exists(b => owner.ListenedDevice.GetControl(b).WasPressed);
+        public bool IsPressed => bindings.Exists(b => owner.ListenedDevice.GetControl(b).IsPressed) || keys.Exists(Input.GetKey);
+        public bool WasPressed => bindings.Exists(b => owner.ListenedDevice.GetControl(b).WasPressed) || keys.Exists(Input.GetKeyDown);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: keyboard and mouse-button input, pressed by the host for one frame.
+// Stand-in for the Unity engine: keyboard and mouse-button input, pressed by the host for one frame or held.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -14,15 +14,24 @@ namespace UnityEngine {
 	}
 
 	public static class Input {
-		static HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
+		static HashSet<KeyCode> pressed = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
 		static string typed = "";
 
 		public static string inputString { get; private set; } = "";
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+		public static bool GetKey(KeyCode key) => down.Contains(key) || held.Contains(key);
 
 		// Host side: seen by the scripts during the next frame only.
 		public static void PressKey(KeyCode key) => pressed.Add(key);
 		public static void TypeString(string text) => typed += text;
+
+		// Host side: down from the next frame until released.
+		public static void HoldKey(KeyCode key) {
+			held.Add(key);
+			pressed.Add(key);
+		}
+
+		public static void ReleaseKey(KeyCode key) => held.Remove(key);
 
 		internal static void NextFrame() {
 			(down, pressed) = (pressed, down);
@@ -34,6 +43,7 @@ namespace UnityEngine {
 		internal static void Clear() {
 			pressed.Clear();
 			down.Clear();
+			held.Clear();
 			typed = inputString = "";
 		}
 	}

@@ -133,7 +133,8 @@ namespace com.lordelix.TIAD.Tests
             StartGame(false);
             RunUntil(GameState.Countdown, 10f);
 
-            Assert.Equal((6, 9, "Meadow", 54), (LevelGeneration.LoadedLevelBytes.GetLength(0), LevelGeneration.LoadedLevelBytes.GetLength(1),
+            // The speed pad takes its tile's place.
+            Assert.Equal((6, 9, "Meadow", 53), (LevelGeneration.LoadedLevelBytes.GetLength(0), LevelGeneration.LoadedLevelBytes.GetLength(1),
                 LevelGeneration.CurrentLevelFilePath, Object.FindObjectsOfType<TileIdentifier>().Length));
             Assert.Equal(("Meadow", "Ada"), (GameLevelDetailsOverlay.LevelName, GameLevelDetailsOverlay.LevelAuthor));
             GameObject floor = TileAt(2, 1);
@@ -198,6 +199,42 @@ namespace com.lordelix.TIAD.Tests
             RunUntil(GameState.PostGame, 4f);
             RunUntil(GameState.Countdown, 3f);
             Assert.Equal((1, 0), (Instance.RoundNumber, Instance.FailCount));
+        }
+
+        [Fact]
+        public void KeysHopTheCharacterFromItsStartUpToTheWallAndOntoTheGoal_ItScores()
+        {
+            Config.Game.Level.LevelName = "Meadow";
+            GameObject ann = StartGame(false)[0];
+            RunUntil(GameState.CharacterGame, 10f);
+            for (int i = 0; i < 3 && ann.transform.position.z > 1.5f; i++)
+            {
+                Input.PressKey(Config.User.Keys.BackwardKey);
+                Engine.Run(0.4f);
+            }
+            // Held, the key hops on until the wall at the row's end.
+            Input.HoldKey(Config.User.Keys.RightKeyAlt);
+            Engine.Run(2.5f);
+            Input.ReleaseKey(Config.User.Keys.RightKeyAlt);
+            Assert.True(ann.transform.position == new Vector3(7, 0.5f, 1));
+            Input.PressKey(Config.User.Keys.ForwardKey);
+            RunUntil(GameState.ReplayGame, 2f);
+            Assert.Equal((1, true), (ann.GetComponent<PlayerScore>().Score, ann.GetComponent<PlayerScore>().ScoreLastRound));
+        }
+
+        [Fact]
+        public void LobbyPutsANewPlayerOnAStartAndRespawnsItThereAfterAFall()
+        {
+            SceneManager.LoadScene(TIADPhotonManager.LobbyScene);
+            Engine.Run(0.6f);
+            Transform ann = NetPlayer.GetLocalPlayerGameObject().transform;
+            Vector3[] starts = Object.FindObjectsOfType<NetworkStartPosition>().Select(s => s.transform.position).ToArray();
+            Assert.Contains(ann.position, starts);
+            Input.HoldKey(Config.User.Keys.LeftKey);
+            RunUntil(() => ann.GetComponent<CharacterMovement>().Dead, 3f);
+            Input.ReleaseKey(Config.User.Keys.LeftKey);
+            Engine.Run(1.6f);
+            Assert.Contains(ann.position, starts);
         }
 
         [Fact]

@@ -122,8 +122,8 @@ public class TrapBehaviourTests : TrapScene
         GameObject a = Player(0, 1, 2), b = Player(2, 1, 2);
         var pits = new PitTrap[] { Trap<PitTrap>(TrapType.Pit, 0, a), Trap<LavaTrap>(TrapType.Lava, 2, a) };
         var floors = pits.Select(p => p.transform.GetChild(1)).ToArray();
-        Transform lavaPit = pits[1].transform.GetChild(3);
-        var particles = pits[1].transform.GetChild(2).GetComponent<ParticleSystem>();
+        Transform lavaPit = pits[1].transform.GetChild(4);
+        var particles = pits[1].transform.GetChild(3).GetComponent<ParticleSystem>();
         Round();
         Put(a, 0);
         Put(b, 2);
@@ -140,6 +140,36 @@ public class TrapBehaviourTests : TrapScene
         Step();
         Assert.All(floors, t => Assert.Equal((true, new Vector3(0f, -0.4f, 0f), Vector3.one), (t.GetComponent<BoxCollider>().enabled, t.localPosition, t.localScale)));
         Assert.False(lavaPit.gameObject.activeSelf || particles.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void HoppingOntoAPitFallsIntoItsKillZone_OffTheEdgeDiesWithNoKiller()
+    {
+        Scene("fff");
+        GameObject owner = Player(2, 1, 2), victim = Player(0, 0.5f), walker = Player(2, 0.5f);
+        Trap<PitTrap>(TrapType.Pit, 1, owner);
+        Round();
+        Move(owner).EnableInput(false);
+        Input.PressKey(Config.User.Keys.RightKey);
+        Run(1.5f);
+        AssertKilledBy(victim, owner, TrapType.Pit);
+        AssertKilledBy(walker, null, default);
+    }
+
+    [Fact]
+    public void CharacterOnABouncePathIsCarriedWithIt()
+    {
+        Scene("f...");
+        GameObject rider = Player(0, 0.5f);
+        var path = Trap<BouncePath>(TrapType.BouncePath, 1, rider);
+        path.startPosition = new Vector3(1f, 0.5f, 0f);
+        path.endPosition = new Vector3(3f, 0.5f, 0f);
+        Round();
+        Put(rider, 1, 0.5f);
+        Run(1f);
+        // A frame behind the platform at most.
+        Assert.True(Vector3.Distance(path.transform.position, rider.transform.position) < 0.05f && rider.transform.position.x > 1.5f);
+        Assert.False(Move(rider).Dead);
     }
 
     [Fact]
