@@ -142,11 +142,14 @@ namespace com.lordelix.TIAD.Example
         {
             var trap = Root<HammerTrap>(TrapType.Hammer, false);
             Transform t = trap.transform;
-            // The rotator lies at -90 on x, so the head's local up points along the swing (-z at yaw 0).
+            // The rotator lies at -90 on x, so its local up points along the swing (-z at yaw 0) and its
+            // local z points up. The head stands upright over the hammer until the Fling clip swings it.
             var rotator = Child(t, "Rotator");
             rotator.localRotation = Quaternion.Euler(-90, 0, 0);
-            var head = Child(rotator, "Head", new Vector3(0f, 1f, 0f));
-            // A little below the head, so the check ray dips into a wall beside the hammer's tile.
+            var head = Child(rotator, "Head", new Vector3(0f, 0f, 1f));
+            Box(head, true, new Vector3(0.6f, 0.6f, 0.6f));
+            head.gameObject.AddComponent<KillTouch>();
+            // A little below the head's landing spot, so the check ray dips into a wall beside the hammer's tile.
             var wallCheck = Child(rotator, "WallCheck", new Vector3(0f, 1f, -0.25f));
             var hits = new Transform[4];
             for (int i = 0; i < 4; i++)
@@ -155,12 +158,32 @@ namespace com.lordelix.TIAD.Example
                 hits[i] = Child(t, "Hit" + i, new Vector3(dir.x, 0.1f, dir.z));
             }
             var dust = Particles(t, "FloorHit", false);
-            Wiring.Set(trap, "rotator", rotator, "animator", Child(rotator, "Hammer").gameObject.AddComponent<Animator>(),
+            var animator = trap.gameObject.AddComponent<Animator>();
+            animator.clips["Fling"] = Fling();
+            Wiring.Set(trap, "rotator", rotator, "animator", animator,
                 "hitSound", Sound(trap, "Hit"), "wooshSound", Sound(trap, "Woosh"), "rotateSpeed", 0.25f,
                 "floorHitTemplate", dust, "hitLocations", hits, "hitTransform", head, "wallCheckTransform", wallCheck,
                 "hammerColourSwapMeshRenderers", new[] { Model(rotator, "HammerModel", 2) });
             return trap.gameObject;
         }
+
+        // The head swings down onto the tile in front (the woosh as it starts, the ground hit as it lands),
+        // kills there for a moment and rises again.
+        static AnimationClip Fling()
+        {
+            var clip = new AnimationClip();
+            clip.SetCurve("Rotator/Head", typeof(Transform), "localPosition.y", Curve(0f, 1f));
+            clip.SetCurve("Rotator/Head", typeof(Transform), "localPosition.z", Curve(1f, 0f));
+            clip.SetCurve("Rotator/Head", typeof(KillTouch), "Active", new AnimationCurve(new Keyframe(0.29f, 0f), new Keyframe(0.3f, 1f),
+                new Keyframe(0.4f, 1f), new Keyframe(0.41f, 0f)));
+            clip.AddEvent(new AnimationEvent { time = 0.1f, functionName = "PlayWooshSound" });
+            clip.AddEvent(new AnimationEvent { time = 0.3f, functionName = "AnimateGroundHit" });
+            return clip;
+        }
+
+        // Raised until 0.1 s, down at 0.3 s, held there until 0.45 s, raised again at 0.8 s.
+        static AnimationCurve Curve(float raised, float down) =>
+            new AnimationCurve(new Keyframe(0.1f, raised), new Keyframe(0.3f, down), new Keyframe(0.45f, down), new Keyframe(0.8f, raised));
 
         // A pit: the trigger on the root, a solid floor in the tile's place resting at local y -0.4 that sinks
         // and shrinks away, and the kill zone below it.

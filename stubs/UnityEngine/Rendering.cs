@@ -1,23 +1,36 @@
-// Stand-in for the Unity engine: renderers, meshes, materials, textures, cameras, canvases, animators, particles, gizmos.
+// Stand-in for the Unity engine: renderers, meshes, materials, textures, cameras, canvases, animators and their clips, particles, gizmos.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
 	public class Renderer : Component {
+		[System.NonSerialized] bool ownMaterial;
+
 		public bool enabled { get; set; } = true;
 		public bool isVisible => enabled && gameObject.activeInHierarchy;
 		public Material[] materials { get; set; } = { new Material() };
 
+		// The first read gives this renderer its own copy of the shared material, as in Unity.
 		public Material material {
+			get {
+				if (!ownMaterial && materials.Length > 0) {
+					materials[0] = new Material(materials[0]);
+					ownMaterial = true;
+				}
+				return sharedMaterial;
+			}
+			set {
+				sharedMaterial = value;
+				ownMaterial = true;
+			}
+		}
+
+		public Material sharedMaterial {
 			get => materials.Length > 0 ? materials[0] : null;
 			set {
 				if (materials.Length == 0) materials = new Material[1];
 				materials[0] = value;
 			}
-		}
-
-		public Material sharedMaterial {
-			get => material;
-			set => material = value;
 		}
 	}
 
@@ -101,10 +114,109 @@ namespace UnityEngine {
 		public bool interactable { get; set; } = true;
 	}
 
+	// Plays the clip held for a trigger, from the frame after it is set.
 	public class Animator : Behaviour {
+		static readonly List<Animator> playing = new List<Animator>();
+
+		static Animator() {
+			Engine.FrameUpdate += () => Array.ForEach(playing.ToArray(), a => a.Advance(Time.deltaTime));
+			Engine.Resetting += playing.Clear;
+		}
+
+		AnimationClip clip;
+		float time;
+
 		// Every trigger set, oldest first.
 		public List<string> triggersSet { get; } = new List<string>();
-		public void SetTrigger(string name) => triggersSet.Add(name);
+		// The clip each trigger plays, as the animator's controller asset holds them.
+		public Dictionary<string, AnimationClip> clips { get; } = new Dictionary<string, AnimationClip>();
+
+		public void SetTrigger(string name) {
+			triggersSet.Add(name);
+			if (clips.TryGetValue(name, out var next)) {
+				clip = next;
+				time = 0f;
+				if (!playing.Contains(this)) playing.Add(this);
+			}
+		}
+
+		// Sets the keyed properties for the new time and sends the events passed on the way.
+		void Advance(float deltaTime) {
+			if (!this || !gameObject.activeInHierarchy) {
+				playing.Remove(this);
+				return;
+			}
+			float from = time;
+			time = Math.Min(time + deltaTime, clip.length);
+			foreach (var (path, type, property, curve) in clip.curves)
+				Set(Find(transform, path)?.gameObject.GetComponent(type), property, curve.Evaluate(time));
+			foreach (var e in clip.events)
+				if (e.time > from && e.time <= time)
+					foreach (var b in GetComponents<MonoBehaviour>()) Engine.Send(b, e.functionName);
+			if (time >= clip.length) playing.Remove(this);
+		}
+
+		static Transform Find(Transform t, string path) {
+			foreach (var name in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+				t = t?.children.Find(c => c.name == name);
+			return t;
+		}
+
+		// A property of the component by name; "localPosition.z" keys one axis; a bool is on from 0.5.
+		static void Set(Component target, string property, float value) {
+			if (target == null) return;
+			var parts = property.Split('.');
+			var info = target.GetType().GetProperty(parts[0]);
+			object v = info.PropertyType == typeof(bool) ? value >= 0.5f : value;
+			if (parts.Length > 1) {
+				var old = (Vector3)info.GetValue(target);
+				v = parts[1] == "x" ? new Vector3(value, old.y, old.z) : parts[1] == "y" ? new Vector3(old.x, value, old.z) : new Vector3(old.x, old.y, value);
+			}
+			info.SetValue(target, v);
+		}
+	}
+
+	// Keyed component properties under the animator's object, and events sent by name to its scripts.
+	public class AnimationClip : Object {
+		internal readonly List<(string, Type, string, AnimationCurve)> curves = new List<(string, Type, string, AnimationCurve)>();
+		internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
+
+		public float length { get; private set; }
+
+		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) {
+			curves.Add((relativePath, type, propertyName, curve));
+			length = Math.Max(length, curve.keys[curve.keys.Length - 1].time);
+		}
+
+		public void AddEvent(AnimationEvent evt) {
+			events.Add(evt);
+			length = Math.Max(length, evt.time);
+		}
+	}
+
+	public class AnimationEvent {
+		public float time { get; set; }
+		public string functionName { get; set; }
+	}
+
+	public struct Keyframe {
+		public float time, value;
+		public Keyframe(float time, float value) => (this.time, this.value) = (time, value);
+	}
+
+	// Linear between keys, held before the first and after the last.
+	public class AnimationCurve {
+		public Keyframe[] keys { get; }
+
+		public AnimationCurve(params Keyframe[] keys) => this.keys = keys;
+
+		public float Evaluate(float time) {
+			int i = Array.FindIndex(keys, k => k.time > time);
+			if (i < 0) return keys[keys.Length - 1].value;
+			if (i == 0) return keys[0].value;
+			Keyframe a = keys[i - 1], b = keys[i];
+			return a.value + (b.value - a.value) * (time - a.time) / (b.time - a.time);
+		}
 	}
 
 	public class ParticleSystem : Component {

@@ -84,35 +84,49 @@ public class TrapBehaviourTests : TrapScene
         var hammer = Trap<HammerTrap>(TrapType.Hammer, 1, Player(2, 1, 3));
         Round();
         var animator = hammer.GetComponentInChildren<Animator>();
-        Transform rotator = hammer.transform.GetChild(1), head = rotator.GetChild(0);
+        Transform rotator = hammer.transform.GetChild(1);
         var flings = new List<int>();
-        var heads = new List<Vector3>();
+        var facings = new List<Vector3>();
+        var hits = new List<bool>();
         int dust = 0;
         for (int f = 1; f <= 660; f++)
         {
             Step();
             if (animator.triggersSet.Count > flings.Count) flings.Add(f);
             int since = flings.Count > 0 ? f - flings[0] : -1;
-            if (since % 120 == 90)
+            if (since % 120 == 90) facings.Add(rotator.rotation * Vector3.up);
+            // The swing's ground hit, 0.3 s in: dust and sound only over the floor tile (+x), not the void.
+            if (flings.Count > 0 && f - flings.Last() == 20)
             {
-                heads.Add(head.position - rotator.position);
-                // The swing's animation event: dust and sound only over the floor tile (+x), not the wall or void.
-                hammer.AnimateGroundHit();
                 int now = Object.FindObjectsOfType<ParticleSystem>().Count(p => p.isPlaying);
-                Assert.Equal((since == 330, since == 330), (now > dust, hammer.GetComponent<AudioSource>().isPlaying));
+                hits.Add(now > dust && hammer.GetComponent<AudioSource>().isPlaying);
                 dust = now;
             }
         }
         // The delay is 1–2 s; no swing at +2 s, when the wall is beside it.
         Assert.InRange(flings[0], 60, 121);
         Assert.Equal(new[] { 0, 240, 360, 480 }, flings.Take(4).Select(f => (f - flings[0] + 2) / 5 * 5));
+        Assert.Equal(new[] { false, false, true, false }, hits.Take(4));
         var facing = new[] { Vector3.left, Vector3.forward, Vector3.right, Vector3.back };
-        Assert.All(Enumerable.Range(0, 4), i => Assert.True(Vector3.Distance(facing[i], heads[i]) < 0.05f));
+        Assert.All(Enumerable.Range(0, 4), i => Assert.True(Vector3.Distance(facing[i], facings[i]) < 0.05f));
 
         game.ResetAllTraps();
         Run(3f);
         Assert.True(Near(Quaternion.Euler(-90, 0, 0), rotator.localRotation));
         Assert.Equal(flings.Count, animator.triggersSet.Count);
+    }
+
+    [Fact]
+    public void HammerKillsOnlyOnTheTileItSwingsAt()
+    {
+        Scene("fff");
+        GameObject owner = Player(2, 1, 3), victim = Player(2, 0.5f), beside = Player(0, 0.5f);
+        // Turned to swing at +x first.
+        Trap<HammerTrap>(TrapType.Hammer, 1, owner, 270f);
+        Round();
+        Run(2.5f);
+        AssertKilledBy(victim, owner, TrapType.Hammer);
+        Assert.False(Move(beside).Dead);
     }
 
     [Fact]

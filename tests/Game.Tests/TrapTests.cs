@@ -177,6 +177,18 @@ public class TrapPlacementTests : TrapScene
     }
 
     [Fact]
+    public void EachOwnersTrapShowsItsOwnColourAndThePrefabKeepsItsOwn()
+    {
+        Scene("ff");
+        GameObject ann = Player(0), bob = Player(1);
+        bob.GetComponent<CharacterCustomise>().CmdRequestBodyValueChange(2);
+        var traps = new[] { Trap<SpeedTrap>(TrapType.Speed, 0, ann), Trap<SpeedTrap>(TrapType.Speed, 1, bob) };
+        Run(1.5f);
+        Assert.Equal(new[] { 0, 2 }.Select(CustomisationOptions.Values.GetAccessoryColour), traps.Select(Shown));
+        Assert.Equal(Color.white, Prefabs.Get(TrapType.Speed).GetComponentInChildren<MeshRenderer>().sharedMaterial.color);
+    }
+
+    [Fact]
     public void StreamCarriesStateToAnotherCopy()
     {
         Scene("fffff");
