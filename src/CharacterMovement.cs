@@ -145,7 +145,7 @@ namespace com.lordelix.TIAD
             }
             else if (actions == null && view != null && view.isMine)
             {
-                actions = ownActions = new PlayerInputActions(null);
+                actions = ownActions = new PlayerInputActions(null, true);
             }
 
             if (!InputEnabled || actions == null)

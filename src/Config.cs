@@ -71,6 +71,7 @@ namespace com.lordelix.TIAD
             [XmlAttribute] public KeyCode PlaceTrap;
             [XmlAttribute] public KeyCode PlaceTrapAlt;
             [XmlAttribute] public KeyCode ReadyUp;
+            [XmlAttribute] public KeyCode ShowCustomise;
         }
 
         public class LocalPlayerSettings

@@ -20,7 +20,7 @@ namespace com.lordelix.TIAD {
         public static bool ControlsActive { get; set; } = true;
 
         // The device that was active when the keyboard was last used; it doesn't count as the pad
-        // in use until another device takes over.
+        // in use until it is pressed again or another device takes over.
         static InputDevice keyboardOver;
         static bool reportedUsingPad;
         static Action<bool> inputDeviceChanged;
@@ -33,7 +33,8 @@ namespace com.lordelix.TIAD {
         }
 
         /// <summary>
-        /// Raised with true when input switches to a pad, false when it switches to the keyboard.
+        /// Raised with true when input switches to a pad (another device becomes active, or the
+        /// pad is pressed after a key), false when a key is pressed while a pad is in use.
         /// </summary>
         public static event Action<bool> OnInputDeviceChanged {
             add {
@@ -41,6 +42,8 @@ namespace com.lordelix.TIAD {
                 // subscriber keeps exactly one hook even after InControl drops its listeners.
                 InputManager.OnActiveDeviceChanged -= ActiveDeviceChanged;
                 InputManager.OnActiveDeviceChanged += ActiveDeviceChanged;
+                InputManager.OnUpdate -= InputUpdated;
+                InputManager.OnUpdate += InputUpdated;
                 reportedUsingPad = UsingPad;
                 inputDeviceChanged += value;
             }
@@ -48,7 +51,15 @@ namespace com.lordelix.TIAD {
         }
 
         static void ActiveDeviceChanged(InputDevice device) {
+            keyboardOver = null;
             ReportChange();
+        }
+
+        static void InputUpdated(ulong tick, float deltaTime) {
+            if (keyboardOver != null && keyboardOver.AnyButtonWasPressed) {
+                keyboardOver = null;
+                ReportChange();
+            }
         }
 
         static void ReportChange() {
@@ -70,6 +81,8 @@ namespace com.lordelix.TIAD {
                     return Config.User.Keys.ForwardKey;
                 case ButtonAction.Ready:
                     return Config.User.Keys.ReadyUp;
+                case ButtonAction.ShowCharacterCustomise:
+                    return Config.User.Keys.ShowCustomise;
                 default:
                     return KeyCode.None;
             }

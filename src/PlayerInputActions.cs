@@ -3,8 +3,8 @@ namespace com.lordelix.TIAD {
     using UnityEngine;
 
     /// <summary>
-    /// One player's pad actions. Device is the pad the player joined with; a set with no device
-    /// (the keyboard player, or the online player) also answers to the configured keys.
+    /// One player's actions. Device is the pad the player joined with; with no device the set
+    /// answers to the configured keys, and, with pads, to the active pad too (the online player).
     /// </summary>
     public class PlayerInputActions : PlayerActionSet {
         public readonly PlayerAction Up;
@@ -15,34 +15,39 @@ namespace com.lordelix.TIAD {
         public readonly PlayerAction NextTrap;
         public readonly PlayerAction ShowCustomise;
 
-        public PlayerInputActions(InputDevice device) {
+        public PlayerInputActions(InputDevice device, bool pads) {
             Device = device;
             Up = CreatePlayerAction("Up");
-            Up.AddDefaultBinding(InputControlType.DPadUp);
-            Up.AddDefaultBinding(InputControlType.LeftStickUp);
             Down = CreatePlayerAction("Down");
-            Down.AddDefaultBinding(InputControlType.DPadDown);
-            Down.AddDefaultBinding(InputControlType.LeftStickDown);
             Left = CreatePlayerAction("Left");
-            Left.AddDefaultBinding(InputControlType.DPadLeft);
-            Left.AddDefaultBinding(InputControlType.LeftStickLeft);
             Right = CreatePlayerAction("Right");
-            Right.AddDefaultBinding(InputControlType.DPadRight);
-            Right.AddDefaultBinding(InputControlType.LeftStickRight);
             ConfirmAction = CreatePlayerAction("Confirm");
-            ConfirmAction.AddDefaultBinding(InputControlType.Action1);
             NextTrap = CreatePlayerAction("NextTrap");
-            NextTrap.AddDefaultBinding(InputControlType.Action3);
             ShowCustomise = CreatePlayerAction("ShowCustomise");
-            ShowCustomise.AddDefaultBinding(InputControlType.Action4);
 
+            if (pads) {
+                Bind(Up, InputControlType.DPadUp, InputControlType.LeftStickUp);
+                Bind(Down, InputControlType.DPadDown, InputControlType.LeftStickDown);
+                Bind(Left, InputControlType.DPadLeft, InputControlType.LeftStickLeft);
+                Bind(Right, InputControlType.DPadRight, InputControlType.LeftStickRight);
+                ConfirmAction.AddDefaultBinding(InputControlType.Action1);
+                NextTrap.AddDefaultBinding(InputControlType.Action3);
+                ShowCustomise.AddDefaultBinding(InputControlType.Action4);
+            }
             if (device == null) {
                 var keys = Config.User.Keys;
                 Bind(Up, keys.ForwardKey, keys.ForwardKeyAlt);
                 Bind(Down, keys.BackwardKey, keys.BackwardKeyAlt);
                 Bind(Left, keys.LeftKey, keys.LeftKeyAlt);
                 Bind(Right, keys.RightKey, keys.RightKeyAlt);
+                // Ready and confirm share a button on the pad, and a key here.
+                ConfirmAction.AddDefaultBinding(keys.ReadyUp);
             }
+        }
+
+        static void Bind(PlayerAction action, InputControlType control, InputControlType alt) {
+            action.AddDefaultBinding(control);
+            action.AddDefaultBinding(alt);
         }
 
         static void Bind(PlayerAction action, KeyCode key, KeyCode alt) {

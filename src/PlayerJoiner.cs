@@ -91,13 +91,8 @@ namespace com.lordelix.TIAD {
         }
 
         private void CreatePlayer(InputDevice device, int profileIndex) {
-            var player = PhotonNetwork.Instantiate(playerPrefab.name, new Vector3(0f, 50f, 0f), Quaternion.identity, 0);
-            player.name = Config.User.LocalPlayers.Players[profileIndex].PlayerName;
-            var customise = player.GetComponent<CharacterCustomise>();
-            customise.LocalPlayerProfileIndex = profileIndex;
-
-            var map = LocalPlayerInputs.MapDevice(player, device);
-            playerJoinUI.ShowPlayerCustomiseUI(map, customise);
+            var map = LocalPlayerInputs.CreatePlayer(playerPrefab.name, device, profileIndex);
+            playerJoinUI.ShowPlayerCustomiseUI(map, map.Customise);
         }
 
         private static GameObject GetPlayerForDevice(InputDevice device) {

@@ -52,9 +52,11 @@ namespace com.lordelix.TIAD
 
         private void CreatePlayer()
         {
-            // Local multiplayer creates no networked player unless force is set.
+            // Local multiplayer creates no networked player unless force is set. The local players
+            // that came from the lobby are made again instead.
             if (GameController.IsLocalMultiplayer && !force)
             {
+                LocalPlayerInputs.RecreatePlayers(playerPrefab.name);
                 return;
             }
 

@@ -67,6 +67,7 @@ namespace com.lordelix.TIAD
         {
             if (PhotonNetwork.isMasterClient)
             {
+                LocalPlayerInputs.CarryPlayers();
                 PhotonNetwork.LoadLevel(GameScene);
             }
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using UnityEngine;
 
 namespace InControl {
@@ -69,6 +70,8 @@ namespace InControl {
 
         public InputControl GetControl(InputControlType type) => controls[type];
 
+        public bool AnyButtonWasPressed => controls.Values.Any(c => c.WasPressed);
+
         public InputControl Action1 => controls[InputControlType.Action1];
         public InputControl Action2 => controls[InputControlType.Action2];
         public InputControl DPadUp => controls[InputControlType.DPadUp];
@@ -86,6 +89,8 @@ namespace InControl {
         private static readonly List<InputControl> changed = new List<InputControl>();
         private static InputDevice activeDevice;
 
+        // Raised at the end of each frame's input, with the frame number and its time.
+        public static event Action<ulong, float> OnUpdate;
         public static event Action<InputDevice> OnActiveDeviceChanged;
         public static event Action<InputDevice> OnDeviceAttached;
         public static event Action<InputDevice> OnDeviceDetached;
@@ -134,6 +139,7 @@ namespace InControl {
         }
 
         private static void EndFrame() {
+            OnUpdate?.Invoke((ulong)Engine.frame, Time.deltaTime);
             foreach (var control in changed)
                 control.EndFrame();
             changed.Clear();
@@ -144,6 +150,7 @@ namespace InControl {
             changed.Clear();
             activeDevice = null;
             OnActiveDeviceChanged = OnDeviceAttached = OnDeviceDetached = null;
+            OnUpdate = null;
         }
     }
 

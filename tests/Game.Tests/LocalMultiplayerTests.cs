@@ -225,6 +225,58 @@ namespace com.lordelix.TIAD.Tests
         }
 
         [Fact]
+        public void KeyboardPlayerOpensItsMenuWithItsKeyAndUsesItWithKeys()
+        {
+            Key(KeyCode.R);
+            Key(KeyCode.Return);
+            var player = PlayerHelper.GetPlayers().Single();
+            var menu = Menu(player);
+            Key(KeyCode.C);
+            Engine.Run(0.5f);
+            Assert.Equal((96f, "C"), (Get<RectTransform>(menu, "container").anchoredPosition.y, Get<UIButtonPrompt>(menu, "prompt").GetComponentInChildren<Text>().text));
+            Key(KeyCode.D);
+            Assert.Equal(1, player.GetComponent<CharacterCustomise>().HatType);
+            for (int i = 0; i < 7; i++)
+            {
+                Key(KeyCode.S);
+            }
+            Key(KeyCode.R);
+            Assert.Empty(LocalPlayerInputs.GetPlayerMap());
+        }
+
+        [Fact]
+        public void KeyboardAndPadPlayersGoIntoTheMatchAsTheyJoinedAndEachPlaysAndReadiesWithItsOwnDevice()
+        {
+            var pad = Pad("Pad");
+            GameObject padPlayer = Join(pad, 1);
+            padPlayer.GetComponent<CharacterCustomise>().CmdRequestBodyValueChange(3);
+            Key(KeyCode.R);
+            Key(KeyCode.Return);
+            Press(pad, Action1);
+            Key(KeyCode.R);
+            for (int i = 0; i < 600 && !(GameController.Instance.GetActiveState() == GameController.GameState.Countdown); i++) Engine.Step();
+            GameObject[] players = PlayerHelper.GetPlayers();
+            Assert.Equal(new[] { ("Player 1", 0, null), ("Player 2", 3, pad) }, players.Select(p =>
+                (p.name, p.GetComponent<CharacterCustomise>().BodyColor, LocalPlayerInputs.GetPlayerMap()[p].InputActions.Device)));
+
+            Wiring.Set(Object.FindObjectOfType<CharacterGameState>(), "roundTimeLimit", 2f);
+            Engine.Run(3.5f);
+            Vector3[] from = players.Select(p => p.transform.position).ToArray();
+            pad.Press(DPadRight);
+            Engine.Run(0.5f);
+            pad.Release(DPadRight);
+            Assert.Equal((from[0].x, from[1].x + 2), (players[0].transform.position.x, players[1].transform.position.x));
+            foreach (System.Action ready in new System.Action[] { () => Press(pad, Action1), () => Key(KeyCode.R) })
+            {
+                for (int i = 0; i < 600 && GameController.Instance.GetActiveState() != GameController.GameState.ReplayGame; i++) Engine.Step();
+                Engine.Run(3.5f);
+                ready();
+                Engine.Run(1.5f);
+                Assert.Equal(GameController.GameState.PostGame, GameController.Instance.GetActiveState());
+            }
+        }
+
+        [Fact]
         public void OpenMenuBlocksReadyAndCharacterInput()
         {
             var pad = Pad("Pad");

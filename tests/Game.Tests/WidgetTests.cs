@@ -97,7 +97,16 @@ namespace com.lordelix.TIAD.Tests {
 
 			InputManager.AttachDevice(new InputDevice("PlayStation 4 Controller"));
 			Assert.Same(ps, Icon(plain));
-			InputManager.AttachDevice(new InputDevice("Xbox One Controller"));
+			var pad = new InputDevice("Xbox One Controller");
+			InputManager.AttachDevice(pad);
+			Assert.Same(xbox, Icon(plain));
+
+			// A key press shows the keys until that same pad is pressed again.
+			Input.PressKey(KeyCode.R);
+			Engine.Step();
+			GameInput.GetButtonActionDown(GameInput.ButtonAction.Ready);
+			Assert.Same(key, Icon(plain));
+			Press(pad, InputControlType.Action1);
 			Assert.Same(xbox, Icon(plain));
 		}
 
