@@ -116,14 +116,22 @@ namespace com.lordelix.TIAD
             }
 
             /// <summary>
-            /// Three stars per level: finished, all coins, within the time.
+            /// Three stars per level of the challenge groups: finished, all coins, within the time.
+            /// Workshop levels and names no longer in the groups don't count.
             /// </summary>
             public int GetTotalCollectedStarCount()
             {
                 int stars = 0;
-                foreach (var level in Levels)
+                foreach (var group in ChallengeLevels.Groups)
                 {
-                    stars += (level.Completed ? 1 : 0) + (level.CoinsChallenge ? 1 : 0) + (level.TimeChallenge ? 1 : 0);
+                    foreach (var challengeLevel in group.Levels)
+                    {
+                        var level = GetLevelCompletionData(challengeLevel.Name);
+                        if (level != null)
+                        {
+                            stars += (level.Completed ? 1 : 0) + (level.CoinsChallenge ? 1 : 0) + (level.TimeChallenge ? 1 : 0);
+                        }
+                    }
                 }
                 return stars;
             }

@@ -1,10 +1,10 @@
 namespace com.lordelix.TIAD
 {
     /// <summary>
-    /// Kiosk builds for shows: pads only, so no keyboard prompts. Off unless the host turns it on.
+    /// Kiosk builds for shows: pads only, so no keyboard prompts. This is not one.
     /// </summary>
     public static class ExhibitMode
     {
-        public static bool Enabled { get; set; }
+        public static bool Enabled { get; }
     }
 }

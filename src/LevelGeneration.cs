@@ -62,8 +62,6 @@ namespace com.lordelix.TIAD
 
         public TileSet CurrentTileset { get; private set; }
 
-        public bool IsLevelDirty { get; private set; }
-
         private GameObject levelRoot;
 
         private void Awake()
@@ -86,9 +84,11 @@ namespace com.lordelix.TIAD
             return levelRoot != null;
         }
 
+        /// <summary>
+        /// The editor's unsaved-changes mark; no editor here reads it.
+        /// </summary>
         public void SetLevelDirty(bool dirty)
         {
-            IsLevelDirty = dirty;
         }
 
         /// <summary>

@@ -7,18 +7,18 @@ namespace com.lordelix.TIAD
     /// </summary>
     public static class TrapCountModel
     {
-        public static int WallTrapCount { get; private set; }
+        private static int wallTrapCount;
 
         public static void RegisterWallTrap()
         {
-            WallTrapCount++;
-            Debug.Log("Wall traps: " + WallTrapCount);
+            wallTrapCount++;
+            Debug.Log("Wall traps: " + wallTrapCount);
         }
 
         public static void DeregisterWallTrap()
         {
-            WallTrapCount--;
-            Debug.Log("Wall traps: " + WallTrapCount);
+            wallTrapCount--;
+            Debug.Log("Wall traps: " + wallTrapCount);
         }
     }
 }

@@ -8,17 +8,17 @@ namespace com.lordelix.TIAD
     /// </summary>
     public static class TrapPlacementModel
     {
-        public static readonly List<BaseTrap> PlacedTraps = new List<BaseTrap>();
+        private static readonly List<BaseTrap> placedTraps = new List<BaseTrap>();
 
         public static void TrapSuccesfullyIntiailised(BaseTrap trap)
         {
-            PlacedTraps.Add(trap);
+            placedTraps.Add(trap);
             Debug.Log("Trap placed: " + trap.name);
         }
 
         public static void TrapRemoved(BaseTrap trap)
         {
-            if (PlacedTraps.Remove(trap))
+            if (placedTraps.Remove(trap))
             {
                 Debug.Log("Trap removed: " + trap.name);
             }

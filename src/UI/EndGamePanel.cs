@@ -34,11 +34,8 @@ namespace com.lordelix.TIAD
 
         private List<Text> rowTexts = new List<Text>();
 
-        public List<EndGameScoreInfo> Rows { get; private set; }
-
         public void SetData(List<EndGameScoreInfo> data, int roundsPlayed)
         {
-            Rows = data;
             gameObject.SetActive(true);
             roundsText.text = roundsPlayed.ToString();
 

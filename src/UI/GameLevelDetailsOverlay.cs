@@ -1,3 +1,5 @@
+// Stand-in for the level details overlay: nothing is drawn; it keeps the details shown and writes
+// them to the log.
 using UnityEngine;
 
 namespace com.lordelix.TIAD

@@ -27,9 +27,6 @@ namespace com.lordelix.TIAD
 
         private const float FILL_TIME = 0.25f;
 
-        // 0 to 1: the fraction the bar is filled to.
-        public float Fill { get; private set; }
-
         public void Show(Mode mode)
         {
             labelText.text = LocalisationManager.GetLocalisedString("ready_button_" + mode.ToString().ToLowerInvariant());
@@ -52,10 +49,10 @@ namespace com.lordelix.TIAD
         public void SetNewFill(float fill, bool instant)
         {
             // No players gives 0/0; that and anything below 0 show empty.
-            Fill = fill > 0f ? System.Math.Min(1f, fill) : 0f;
+            fill = fill > 0f ? System.Math.Min(1f, fill) : 0f;
             Transform bar = fillImage.transform;
             bar.DOKill();
-            Vector3 scale = new Vector3(Fill, 1f, 1f);
+            Vector3 scale = new Vector3(fill, 1f, 1f);
             if (instant)
             {
                 bar.localScale = scale;

@@ -97,7 +97,10 @@ namespace com.lordelix.TIAD
                 else if (player.Killer != null)
                 {
                     string trapName = LocalisationManager.GetLocalisedString(TrapDefines.GetTrapData(player.KillerTrap).TrapName);
-                    line += ", killed by " + player.Killer.name + " (" + trapName + ")";
+                    // The level's own traps belong to the GameController, which PlayerScore counts
+                    // as no killer: only the trap is named.
+                    line += player.Killer == GameController.Instance.gameObject ? ", killed by " + trapName :
+                        ", killed by " + player.Killer.name + " (" + trapName + ")";
                 }
                 else
                 {

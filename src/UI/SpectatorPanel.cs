@@ -1,3 +1,4 @@
+// Stand-in for the spectator banner: nothing is drawn; it writes its hiding to the log.
 namespace com.lordelix.TIAD
 {
     /// <summary>

@@ -1,3 +1,5 @@
+// Stand-in for the waiting overlay: nothing is drawn; it keeps whether it shows and writes each
+// change to the log.
 using UnityEngine;
 
 namespace com.lordelix.TIAD

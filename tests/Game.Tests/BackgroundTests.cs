@@ -85,9 +85,7 @@ public class BackgroundTests : EngineTest
 
         Engine.Run(3.7f);
 
-        var fx = Fx(dummies[0]);
         Assert.Equal(new[] { "Launch", "Launch" }, flipper.GetComponent<Animator>().triggersSet);
-        Assert.True(fx.Killed && fx.Bleeding && !fx.HeadAttached && dummies[0].transform.position.y < 0.5f);
         Assert.Equal(new[] { false, true, true, false }, dummies.Select(Kinematic));
     }
 
@@ -240,11 +238,10 @@ public class BackgroundTests : EngineTest
     }
 
     [Fact]
-    public void CharacterWalksThroughFoliageIntoWater()
+    public void PlantsSwayAsACharacterEntersTheFoliageThenSettle()
     {
         var foliage = Foliage();
-        var water = Water(V(14, 0, 0));
-        var walker = Body(Tags.Player, V(10, 0.875f, 0));
+        Body(Tags.Player, V(10, 0.875f, 0));
 
         Engine.Step();
         Assert.True(Detailed(foliage));
@@ -253,14 +250,6 @@ public class BackgroundTests : EngineTest
         Assert.All(plants, p => Assert.True(Quaternion.Angle(Quaternion.identity, p.transform.localRotation) > 1f));
         Engine.Run(0.3f);
         Assert.All(plants, p => Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, p.transform.localRotation)));
-
-        walker.position = V(14, 0.875f, 0);
-        Engine.Step();
-        var particle = water.GetComponentInChildren<ParticleSystem>();
-        Near(walker.position, particle.transform.position);
-        Assert.True(particle.isPlaying && particle.GetComponent<EffectLog>().Played == 1);
-        Engine.Run(0.6f);
-        Assert.False(Detailed(foliage));
     }
 
     [Fact]

@@ -158,7 +158,8 @@ public class ChallengeTests : EngineTest
     [Fact]
     public void LevelsLockBelowTheirStarRequirementUnlessTheCheatIsOn()
     {
-        Progress(("First Steps", true, false, false));
+        // A level outside the groups (a workshop one) adds no stars.
+        Progress(("First Steps", true, false, false), ("Mine", true, true, true));
         var s = BuildMenu();
         Assert.Equal(new[] { "First Steps 1 *--", "Coin Rush 2 2 ---" }, Shown(s));
         Assert.Equal(0.15f, Button(s, 1).GetComponentInChildren<CanvasGroup>().alpha);
@@ -223,7 +224,8 @@ public class ChallengeTests : EngineTest
         Click(Button(s, 1));
 
         Assert.Equal(new[] { "Coin Rush", "A level by Ada", "Collect every coin (3)", "Finish in time (25.00)" }, new[] { s.Name, s.Author, s.Coins, s.Time }.Select(t => t.text));
-        Assert.Equal((5, 8), (s.Preview.Tiles.GetLength(0), s.Preview.Tiles.GetLength(1)));
+        string preview = UnityEngine.Object.FindObjectOfType<RawImage>().texture.name;
+        Assert.Equal("Preview 8x5", preview);
         Assert.Equal(("*-*", "12.50"), (Stars(s.Stars), s.Best.text));
         Assert.Equal(new[] { "Speed x2", "Slow" }, Rows(s));
 
@@ -242,7 +244,7 @@ public class ChallengeTests : EngineTest
         Assert.Equal(("Singleplayer", (byte)1), (PhotonNetwork.room.Name, PhotonNetwork.room.MaxPlayers));
         Assert.Equal(GameController.GameState.LevelGeneration, GameController.Instance.GetActiveState());
         Assert.True(GameController.Instance.IsChallengeMode);
-        Assert.Equal(s.Preview.Tiles, LevelGeneration.LoadedLevelBytes);
+        Assert.Equal(preview, "Preview " + LevelGeneration.LoadedLevelBytes.GetLength(1) + "x" + LevelGeneration.LoadedLevelBytes.GetLength(0));
         Assert.Equal(new[] { TrapDefines.TrapType.Speed, TrapDefines.TrapType.Speed, TrapDefines.TrapType.Slow }, CurrentChallengeData.Traps);
         Assert.Equal(25f, CurrentChallengeData.TimeLimit);
     }

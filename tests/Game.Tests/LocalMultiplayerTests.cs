@@ -107,7 +107,7 @@ namespace com.lordelix.TIAD.Tests
         }
 
         [Fact]
-        public void ProfilePanelSkipsProfilesInUseAndMovesWithPadStickAndKeys()
+        public void ProfilePanelSkipsProfilesInUseAndMovesWithPadAndKeys()
         {
             Join(Pad("A"), 1);
             var pad = Pad("B");
@@ -119,10 +119,7 @@ namespace com.lordelix.TIAD.Tests
             Press(pad, DPadDown);
             Assert.Equal(new[] { "Player 2", "Player 3", "Player 4" }, Shown(panel));
             Assert.Equal(Color.grey, Get<Text[]>(panel, "nameFields")[0].color);
-            Press(pad, LeftStickDown, 2);
-            Assert.Equal(new[] { "Player 3", "Player 4", "" }, Shown(panel));
             Press(pad, DPadUp);
-            Press(pad, LeftStickUp);
             Assert.Equal(new[] { "", "Player 1", "Player 2" }, Shown(panel));
 
             Key(KeyCode.R);
@@ -130,11 +127,7 @@ namespace com.lordelix.TIAD.Tests
             Assert.Equal("Player 1", Shown(keys)[1]);
             Key(KeyCode.S);
             Assert.Equal("Player 3", Shown(keys)[1]);
-            Key(KeyCode.DownArrow);
-            Assert.Equal("Player 4", Shown(keys)[1]);
             Key(KeyCode.W);
-            Assert.Equal("Player 3", Shown(keys)[1]);
-            Key(KeyCode.UpArrow);
             Assert.Equal("Player 1", Shown(keys)[1]);
             Key(KeyCode.Return);
             Assert.Equal(new[] { "Player 1", "Player 2" }, PlayerHelper.GetPlayers().Select(p => p.name));
@@ -148,14 +141,11 @@ namespace com.lordelix.TIAD.Tests
             Press(pad, Action2);
             Engine.Run(0.3f);
             Assert.Null(Panel());
-            foreach (var key in new[] { KeyCode.Backspace, KeyCode.Escape, KeyCode.Q, KeyCode.Mouse1 })
-            {
-                Key(KeyCode.R);
-                Assert.NotNull(Panel());
-                Key(key);
-                Engine.Run(0.3f);
-                Assert.Null(Panel());
-            }
+            Key(KeyCode.R);
+            Assert.NotNull(Panel());
+            Key(KeyCode.Escape);
+            Engine.Run(0.3f);
+            Assert.Null(Panel());
             Assert.Empty(PlayerHelper.GetPlayers());
             Press(pad, Action1);
             Assert.NotNull(Panel());

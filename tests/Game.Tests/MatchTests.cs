@@ -85,7 +85,7 @@ namespace com.lordelix.TIAD.Tests
         {
             SceneManager.LoadScene(TIADPhotonManager.LobbyScene);
             RunUntil(() => NetPlayer.GetLocalNetPlayer() != null, 1f);
-            var button = Object.FindObjectOfType<ReadyButton>();
+            Transform fill = Object.FindObjectsOfType<Image>().Single(i => i.name == "Fill").transform;
             Press();
 
             var shown = new List<string>();
@@ -95,11 +95,11 @@ namespace com.lordelix.TIAD.Tests
                 if (!string.IsNullOrEmpty(text) && text != shown.LastOrDefault())
                 {
                     shown.Add(text);
-                    Assert.Equal(1f, button.Fill);
                 }
                 return !(Instance is LobbyGameController);
             }, 5f);
             Assert.Equal(new[] { "3", "2", "1", LocalisationManager.GetLocalisedString("game_countdown_go") }, shown);
+            Near(1f, fill.localScale.x);
         }
 
         [Fact]
@@ -238,12 +238,13 @@ namespace com.lordelix.TIAD.Tests
         }
 
         [Fact]
-        public void RoundEndsOnItsTimeLimit_DisableTimersFreezesAllButTheCountdown_ReplayEndsOnReadyUpOrALeaver()
+        public void RoundEndsOnItsTimeLimit_DisableTimersFreezesAllButTheCountdown_ReplayEndsOnReadyUpOrALeaver_ALevelTrapKillNamesOnlyTheTrap()
         {
             GameObject[] players = StartGame();
             Wiring.Set(Object.FindObjectOfType<CharacterGameState>(), "showTimer", true);
             Cheats.SetCheatEnabled(Cheats.Type.DisableTimers, true);
             RunUntil(GameState.CharacterGame, 10f);
+            players[1].GetComponent<CharacterMovement>().Kill(Instance.gameObject, Trap.Bomb);
             Engine.Run(70f);
             Assert.Equal(GameState.CharacterGame, State);
             Cheats.SetCheatEnabled(Cheats.Type.DisableTimers, false);
@@ -253,6 +254,7 @@ namespace com.lordelix.TIAD.Tests
             RunUntil(GameState.ReplayGame, 62f);
             var death = players[0].GetComponent<PlayerKillTracker>();
             Assert.Equal((true, null, false), (death.Died, death.Killer, players[0].GetComponent<PlayerScore>().ScoreLastRound));
+            Assert.Contains("Bob 0/5, killed by " + LocalisationManager.GetLocalisedString(TrapDefines.GetTrapData(Trap.Bomb).TrapName) + ",", Shown("Scores").text);
             Engine.Run(3.5f);
             Press();
             RunUntil(GameState.PostGame, 2f);
@@ -277,9 +279,10 @@ namespace com.lordelix.TIAD.Tests
             Assert.Equal(1, Statistics.GameStats.TotalGames.GamesWon);
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Stats.xml")));
             Assert.Equal("1", Shown("Rounds").text);
-            List<EndGamePanel.EndGameScoreInfo> rows = Object.FindObjectOfType<EndGamePanel>().Rows;
-            Assert.Equal(("Ann", 1, 1, 1, "Bob", Trap.Hammer), (rows[0].playerName, rows[0].points, rows[0].survivedCount, rows[0].eliminationCount, rows[0].victimName, rows[0].favouriteTrap));
-            Assert.Equal(("Bob", 0, "Ann", Trap.Hammer), (rows[1].playerName, rows[1].points, rows[1].nemesisName, rows[1].weaknessTrap));
+            Func<Trap, string> name = t => LocalisationManager.GetLocalisedString(TrapDefines.GetTrapData(t).TrapName);
+            // With no placements or kills, the favourite is the first trap type.
+            Assert.Equal(new[] { "Ann | 1 | 1 | 0 | 1 | 1 | Bob | - | - | " + name(Trap.Hammer), "Bob | 0 | 0 | 0 | 0 | 0 | - | Ann | " + name(Trap.Hammer) + " | " + name(Trap.Coin) },
+                Object.FindObjectsOfType<Text>().Where(t => t.name.StartsWith("StatsRow")).Select(t => t.text));
             RunUntil(() => Instance is LobbyGameController, 25f);
         }
 

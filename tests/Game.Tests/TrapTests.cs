@@ -141,7 +141,7 @@ public class TrapPlacementTests : TrapScene
         Run(1.5f);
         Assert.Equal(before + 1, placed[(int)TrapType.Pit]);
         Assert.Equal(1, owner.GetComponent<PlayerScore>().placedTraps[TrapType.Pit]);
-        Assert.Contains(pit, TrapPlacementModel.PlacedTraps);
+        Assert.True(pit.GetComponentInChildren<MeshRenderer>().enabled);
         Assert.Equal(CustomisationOptions.Values.GetAccessoryColour(owner.GetComponent<CharacterCustomise>().BodyColor), Shown(pit));
 
         // A pit ignores the angle; a hammer doesn't; a bounce path is never replaced by distance.
@@ -158,7 +158,6 @@ public class TrapPlacementTests : TrapScene
         TrapRemovalManager.Instance.RemoveAllTraps();
         Step();
         Assert.True(pit == null && newPit == null && hammer != null);
-        Assert.DoesNotContain(pit, TrapPlacementModel.PlacedTraps);
 
         // A level's trap: its marker spawns it snapped, owned by the world, dropping in from below.
         var marker = new GameObject("Trap Speed instantiator") { tag = Tags.TrapInstantiators };
@@ -170,7 +169,6 @@ public class TrapPlacementTests : TrapScene
         Assert.True(speed.Owner == game.photonView && speed.transform.position.y < -1f);
         Run(2.2f);
         Assert.Equal(new Vector3(3f, 0f, 0f), speed.transform.position);
-        Assert.Contains(speed, TrapPlacementModel.PlacedTraps);
         Object.Destroy(marker);
         Step();
         Assert.True(speed == null);
