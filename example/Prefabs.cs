@@ -267,6 +267,7 @@ namespace com.lordelix.TIAD.Example
         {
             var trap = Root<T>(type);
             Wiring.Set(trap, "particles", new[] { Particles(trap.transform, "Sparkles") }, "clearTrapIgnoreAngle", true);
+            // Floor traps take their tile's place, so they hold a floor of their own.
             Box(Child(trap.transform, "Floor"), false, Vector3.one);
             return trap.gameObject;
         }

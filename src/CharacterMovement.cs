@@ -137,13 +137,12 @@ namespace com.lordelix.TIAD
         private Vector3 InputDirection()
         {
             PlayerInputActions actions = ownActions;
-            PhotonView view = GetComponent<PhotonView>();
             if (GameController.IsLocalMultiplayer)
             {
                 LocalPlayerInputs.InputMap map;
                 actions = LocalPlayerInputs.GetPlayerMap().TryGetValue(gameObject, out map) ? map.InputActions : null;
             }
-            else if (actions == null && view != null && view.isMine)
+            else if (actions == null && GetComponent<PhotonView>() != null && GetComponent<PhotonView>().isMine)
             {
                 actions = ownActions = new PlayerInputActions(null, true);
             }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public class Renderer : Component {
-		[System.NonSerialized] bool ownMaterial;
+		[NonSerialized] bool ownMaterial;
 
 		public bool enabled { get; set; } = true;
 		public bool isVisible => enabled && gameObject.activeInHierarchy;
@@ -114,7 +114,7 @@ namespace UnityEngine {
 		public bool interactable { get; set; } = true;
 	}
 
-	// Plays the clip held for a trigger, from the frame after it is set.
+	// Plays the clip held for a trigger, advancing with the frames.
 	public class Animator : Behaviour {
 		static readonly List<Animator> playing = new List<Animator>();
 
