@@ -33,7 +33,9 @@ namespace com.lordelix.TIAD.Example
             player.AddComponent<PlayerKillTracker>();
             player.AddComponent<PlayerCoinCollection>();
             player.AddComponent<PlayerFX>();
-            player.AddComponent<BoxCollider>();
+            // A character's body is narrower than the tile it stands on: a hop meets a tile's
+            // trigger only as it comes down near that tile's centre.
+            player.AddComponent<BoxCollider>().size = new Vector3(0.5f, 1f, 0.5f);
             player.AddComponent<Rigidbody>().isKinematic = true;
             return player;
         }

@@ -277,17 +277,17 @@ public class TrapBehaviourTests : TrapScene
     public void PadsShieldBoostAndSlowEveryoneNear()
     {
         Scene("fffffff");
-        GameObject onShield = Player(0, 1, 2), above = Player(0.5f, 3f, 0.5f), beside = Player(1), dead = Player(-0.3f, 3f, 0.3f);
-        GameObject fast = Player(3, 1, 2), slow = Player(6, 1, 2);
+        // The shielded and the fast character hop onto their pads by a key press.
+        GameObject onShield = Player(1, 0.5f), above = Player(0.5f, 3f, 0.5f), beside = Player(-1), dead = Player(-0.3f, 3f, 0.3f);
+        GameObject fast = Player(4, 0.5f), slow = Player(6, 1, 2);
         var shield = Trap<ShieldTrap>(TrapType.Shield, 0, onShield).GetComponentInChildren<ParticleSystem>();
         var speed = Trap<SpeedTrap>(TrapType.Speed, 3, onShield).GetComponentInChildren<ParticleSystem>();
         var goo = Trap<SlowTrap>(TrapType.Slow, 6, onShield).transform.GetChild(1);
         Round();
         Move(dead).Kill(null, TrapType.Bomb);
-        Put(onShield, 0);
-        Put(fast, 3);
         Put(slow, 6);
-        Run(0.1f);
+        Input.PressKey(Config.User.Keys.LeftKey);
+        Run(0.4f);
         Assert.Equal(new[] { true, true, false, false }, new[] { onShield, above, beside, dead }.Select(p => Move(p).Shielded));
         Assert.Equal((12f, 5f), (Move(fast).Speed, Move(slow).Speed));
         Assert.True(goo.gameObject.activeSelf && !shield.emission.enabled && !speed.emission.enabled);
