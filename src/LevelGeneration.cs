@@ -151,8 +151,10 @@ namespace com.lordelix.TIAD
                 case Tile.Lava:
                 case Tile.Water:
                     // On the floor layer without a BaseFloor: the floor checks see them, and
-                    // only the checks that allow liquids let a trap be built on them.
+                    // only the checks that allow liquids let a trap be built on them. They hold
+                    // nobody up: a character sinks through them unless a trap's floor covers them.
                     tile.layer = LayerMask.NameToLayer(Layers.Floor);
+                    tile.GetComponent<BoxCollider>().isTrigger = true;
                     break;
                 case Tile.Goal:
                     // Stood on like the floor, with a trigger for the finish.

@@ -223,6 +223,26 @@ namespace com.lordelix.TIAD.Tests
         }
 
         [Fact]
+        public void CharacterHoppingIntoCanyonsWaterSinksAndDiesWithNoKiller()
+        {
+            Config.Game.Level.LevelName = "Canyon";
+            GameObject ann = StartGame(false)[0];
+            RunUntil(GameState.CharacterGame, 10f);
+            // Down to the wall, one row up, then right onto the water at column 3, row 2.
+            foreach (KeyCode key in new[] { Config.User.Keys.BackwardKey, Config.User.Keys.BackwardKey, Config.User.Keys.ForwardKey })
+            {
+                Input.PressKey(key);
+                Engine.Run(0.4f);
+            }
+            Input.HoldKey(Config.User.Keys.RightKey);
+            RunUntil(() => ann.GetComponent<CharacterMovement>().Dead, 3f);
+            Input.ReleaseKey(Config.User.Keys.RightKey);
+            Assert.Equal((3f, 2f, null), (ann.transform.position.x, ann.transform.position.z, ann.GetComponent<PlayerKillTracker>().Killer));
+            RunUntil(GameState.ReplayGame, 2f);
+            Assert.StartsWith("Ann 0/5, died", Shown("Scores").text);
+        }
+
+        [Fact]
         public void LobbyPutsANewPlayerOnAStartAndRespawnsItThereAfterAFall()
         {
             SceneManager.LoadScene(TIADPhotonManager.LobbyScene);

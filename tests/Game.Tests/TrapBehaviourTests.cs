@@ -173,7 +173,7 @@ public class TrapBehaviourTests : TrapScene
     [Fact]
     public void CharacterOnABouncePathIsCarriedWithIt()
     {
-        Scene("f...");
+        Scene("f~..");
         GameObject rider = Player(0, 0.5f);
         var path = Trap<BouncePath>(TrapType.BouncePath, 1, rider);
         path.startPosition = new Vector3(1f, 0.5f, 0f);
