@@ -6,7 +6,8 @@ namespace com.lordelix.TIAD {
 
     /// <summary>
     /// Which input device drives which local player. The players go with the master into the
-    /// game scene, where they are made again with their devices, profiles and looks.
+    /// game scene and back to the lobby, where they are made again with their devices, profiles
+    /// and looks.
     /// </summary>
     public static class LocalPlayerInputs {
         public class InputMap {
@@ -66,24 +67,31 @@ namespace com.lordelix.TIAD {
         }
 
         /// <summary>
-        /// Before the scene changes to the game: the players to make again there.
+        /// Before the scene changes: the players to make again in the next one.
         /// </summary>
         public static void CarryPlayers() {
             carried.AddRange(GetPlayerMap().Values);
         }
 
-        public static void RecreatePlayers(string prefabName) {
+        /// <summary>
+        /// The carried players, made again; returns their maps.
+        /// </summary>
+        public static List<InputMap> RecreatePlayers(string prefabName) {
+            var made = new List<InputMap>();
             foreach (var map in carried) {
                 var look = map.Customise;
-                var customise = CreatePlayer(prefabName, map.InputActions.Device, look.LocalPlayerProfileIndex).Customise;
+                var player = CreatePlayer(prefabName, map.InputActions.Device, look.LocalPlayerProfileIndex);
+                var customise = player.Customise;
                 customise.CmdRequestBodyValueChange(look.BodyColor);
                 customise.CmdRequestHatColourChange(look.HatColor);
                 customise.CmdRequestHatDetailColourChange(look.HatDetailColor);
                 customise.CmdRequestHatTypeChange(look.HatType);
                 customise.CmdRequestLegValueChange(look.LegColor);
                 customise.CmdRequestSkinValueChange(look.SkinColor);
+                made.Add(player);
             }
             carried.Clear();
+            return made;
         }
     }
 }

@@ -23,6 +23,11 @@ namespace com.lordelix.TIAD {
         private void Start() {
             InputManager.OnDeviceAttached += DevicesChanged;
             InputManager.OnDeviceDetached += DevicesChanged;
+            // Players back from a match are made again before the lobby begins, each with its
+            // customise menu as when it joined.
+            foreach (var map in LocalPlayerInputs.RecreatePlayers(playerPrefab.name)) {
+                playerJoinUI.ShowPlayerCustomiseUI(map, map.Customise);
+            }
         }
 
         private void OnDestroy() {

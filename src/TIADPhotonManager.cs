@@ -76,6 +76,7 @@ namespace com.lordelix.TIAD
         {
             if (PhotonNetwork.isMasterClient)
             {
+                LocalPlayerInputs.CarryPlayers();
                 PhotonNetwork.LoadLevel(LobbyScene);
             }
         }

@@ -10,9 +10,10 @@ using static InControl.InputControlType;
 
 namespace com.lordelix.TIAD.Tests
 {
-    public class LocalMultiplayerTests : EngineTest
+    public class LocalMultiplayerTests : EngineTest, System.IDisposable
     {
         private GameObject pressToJoin;
+        private readonly int roundLimit = Config.Game.ScoreLimits.RoundLimit;
 
         // A local game as the menu starts one: local play on, a room for it, then the lobby.
         public LocalMultiplayerTests()
@@ -26,6 +27,8 @@ namespace com.lordelix.TIAD.Tests
         }
 
         // What the lobby scene holds for local play; the customise menu sits beside the info panels.
+        public void Dispose() => Config.Game.ScoreLimits.RoundLimit = roundLimit;
+
         private void AddLocalMultiplayer()
         {
             var joiner = Wiring.Make<PlayerJoiner>("PlayerJoiner");
@@ -235,8 +238,9 @@ namespace com.lordelix.TIAD.Tests
         }
 
         [Fact]
-        public void KeyboardAndPadPlayersGoIntoTheMatchAsTheyJoinedAndEachPlaysAndReadiesWithItsOwnDevice()
+        public void KeyboardAndPadPlayersGoIntoTheMatchAndBackToTheLobbyAsTheyJoinedAndEachPlaysAndReadiesWithItsOwnDevice()
         {
+            Config.Game.ScoreLimits.RoundLimit = 2;
             var pad = Pad("Pad");
             GameObject padPlayer = Join(pad, 1);
             padPlayer.GetComponent<CharacterCustomise>().CmdRequestBodyValueChange(3);
@@ -246,8 +250,9 @@ namespace com.lordelix.TIAD.Tests
             Key(KeyCode.R);
             for (int i = 0; i < 600 && !(GameController.Instance.GetActiveState() == GameController.GameState.Countdown); i++) Engine.Step();
             GameObject[] players = PlayerHelper.GetPlayers();
-            Assert.Equal(new[] { ("Player 1", 0, null), ("Player 2", 3, pad) }, players.Select(p =>
-                (p.name, p.GetComponent<CharacterCustomise>().BodyColor, LocalPlayerInputs.GetPlayerMap()[p].InputActions.Device)));
+            System.Func<GameObject[], object> joined = all => all.Select(p =>
+                (p.name, p.GetComponent<CharacterCustomise>().BodyColor, LocalPlayerInputs.GetPlayerMap()[p].InputActions.Device)).ToArray();
+            Assert.Equal(new[] { ("Player 1", 0, null), ("Player 2", 3, pad) }, joined(players));
 
             Wiring.Set(Object.FindObjectOfType<CharacterGameState>(), "roundTimeLimit", 2f);
             Engine.Run(3.5f);
@@ -256,14 +261,27 @@ namespace com.lordelix.TIAD.Tests
             Engine.Run(0.5f);
             pad.Release(DPadRight);
             Assert.Equal((from[0].x, from[1].x + 2), (players[0].transform.position.x, players[1].transform.position.x));
-            foreach (System.Action ready in new System.Action[] { () => Press(pad, Action1), () => Key(KeyCode.R) })
+            // The second round is the last: it ends the match.
+            foreach (var (ready, next) in new (System.Action, GameController.GameState)[] { (() => Press(pad, Action1), GameController.GameState.PostGame), (() => Key(KeyCode.R), GameController.GameState.EndGameState) })
             {
                 for (int i = 0; i < 600 && GameController.Instance.GetActiveState() != GameController.GameState.ReplayGame; i++) Engine.Step();
                 Engine.Run(3.5f);
                 ready();
                 Engine.Run(1.5f);
-                Assert.Equal(GameController.GameState.PostGame, GameController.Instance.GetActiveState());
+                Assert.Equal(next, GameController.Instance.GetActiveState());
             }
+
+            // Back in the lobby: both players, with their menus and the ready button.
+            for (int i = 0; i < 3000 && !(GameController.Instance is LobbyGameController); i++) Engine.Step();
+            Engine.Run(1f);
+            players = PlayerHelper.GetPlayers();
+            Assert.Equal(new[] { ("Player 1", 0, null), ("Player 2", 3, pad) }, joined(players));
+            Assert.All(players, p => Assert.NotNull(Menu(p)));
+            Assert.True(Object.FindObjectOfType<ReadyButton>().gameObject.activeSelf);
+            Press(pad, Action1);
+            Key(KeyCode.R);
+            for (int i = 0; i < 600 && !(GameController.Instance.GetActiveState() == GameController.GameState.Countdown); i++) Engine.Step();
+            Assert.Equal(GameController.GameState.Countdown, GameController.Instance.GetActiveState());
         }
 
         [Fact]
