@@ -26,9 +26,9 @@ namespace com.lordelix.TIAD.Tests
             Engine.Run(0.6f);
         }
 
-        // What the lobby scene holds for local play; the customise menu sits beside the info panels.
         public void Dispose() => Config.Game.ScoreLimits.RoundLimit = roundLimit;
 
+        // What the lobby scene holds for local play; the customise menu sits beside the info panels.
         private void AddLocalMultiplayer()
         {
             var joiner = Wiring.Make<PlayerJoiner>("PlayerJoiner");
