@@ -72,12 +72,12 @@ namespace com.lordelix.TIAD
             
             if (TimeLimit > 0f)
             {
-                // Shown at entry when the timer is always shown, or when the limit is already
-                // under the threshold. In the second case the crossing check in Update can never
+                // Shown at entry when the timer is always shown, or when the limit is already at
+                // or under the threshold. In the second case the crossing check in Update can never
                 // fire. Example: limit 5 and threshold 10 start at 5 remaining, which is never
                 // above 10.
                 if ((showTimer && showTimerWhenSecondsRemain <= 0f) ||
-                    (TimeLimit < showTimerWhenSecondsRemain))
+                    (TimeLimit <= showTimerWhenSecondsRemain))
                 {
                     UI.TimerPanel.Instance.Show();
                 }
@@ -113,7 +113,7 @@ namespace com.lordelix.TIAD
 
                 if (TimeLimit > 0f)
                 {
-                    if (showTimer)
+                    if (showTimer || showTimerWhenSecondsRemain > 0f)
                     {
                         UI.TimerPanel.Instance.SetTimeValue(timer, TimeLimit);
                     }
@@ -164,7 +164,7 @@ namespace com.lordelix.TIAD
 
         protected virtual void ExitState()
         {
-            if (showTimer)
+            if (showTimer || showTimerWhenSecondsRemain > 0f)
             {
                 UI.TimerPanel.Instance.Hide();
             }

@@ -66,8 +66,14 @@ namespace com.lordelix.TIAD
             const float OFF_SCREEN_TIME = 0.3f;
             const float offScreenXOffset = 0f;
             const float offScreenYOffset = 0f;
-            var tween = localRectTransform.DOAnchorPos(new Vector2(offScreenXOffset - localRectTransform.rect.width, offScreenYOffset), OFF_SCREEN_TIME).SetEase(Ease.InOutSine);
+            var slidOff = false;
+            var tween = localRectTransform.DOAnchorPos(new Vector2(offScreenXOffset - localRectTransform.rect.width, offScreenYOffset), OFF_SCREEN_TIME).SetEase(Ease.InOutSine).OnComplete(() => slidOff = true);
             yield return tween.WaitForCompletion();
+            // A Show that killed the slide has the menu open again, so it stays open.
+            if (!slidOff)
+            {
+                yield break;
+            }
             OnClosed();
             if (disable)
             {

@@ -9,7 +9,11 @@ namespace com.lordelix.TIAD
 
         protected void OnCollisionEnter(Collision collision)
         {
-            OnTouchedObject(collision.gameObject);
+            // Collision messages reach disabled scripts too; disabled means retracted.
+            if (enabled)
+            {
+                OnTouchedObject(collision.gameObject);
+            }
         }
 
         protected virtual void OnTouchedObject(GameObject collidedObject)

@@ -213,6 +213,8 @@ namespace com.lordelix.TIAD
 			}
 			else
 			{
+				// Ended without starting, so the next all-ready poll may count down again.
+				startingCoroutine = null;
 				readyButton.SetCountdownText(string.Empty);
 			}
 		}

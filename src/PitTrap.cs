@@ -31,13 +31,14 @@ namespace com.lordelix.TIAD {
 
         /// <summary>
         /// Timeline: wait triggerDelay, sink by dropDownAmount over dropTime, open, then shrink to
-        /// zero over moveTime. With defaults that is 0.035 down in 0.1s, then a 0.3s shrink.
+        /// zero over moveTime. With defaults that is 0.035 below the rest pose in 0.1s, then a
+        /// 0.3s shrink.
         /// </summary>
         IEnumerator TriggerCoroutine()
         {
             yield return new WaitForSeconds(triggerDelay);
 
-            floorTransform.DOLocalMoveY(-dropDownAmount, dropTime);
+            floorTransform.DOLocalMoveY(floorTransform.localPosition.y - dropDownAmount, dropTime);
 
             yield return new WaitForSeconds(dropTime);
 

@@ -46,7 +46,6 @@ namespace com.lordelix.TIAD
 				Stop();
 			}
 
-			isPlaying = true;
 			gameObject.SetActive(true);
 			
 			// A missing clip leaves a null texture. Nothing plays and any earlier audio is
@@ -54,6 +53,7 @@ namespace com.lordelix.TIAD
 			MovieTexture texture = Resources.Load<MovieTexture>("Video/" + video);
 			
 			image.texture = texture;
+			isPlaying = texture != null;
 			
 			if(texture != null)
 			{

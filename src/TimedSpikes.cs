@@ -124,6 +124,7 @@ namespace com.lordelix.TIAD
             // Kill the scale tween before restoring the scale, or the tween would overwrite it.
             DOTween.Kill(spikeTransform);
             spikeTransform.localScale = startingScale;
+            killTouch.Active = false;
         }
 
         protected override void TrapGameStart()

@@ -61,6 +61,7 @@ namespace com.lordelix.TIAD
 
                 if(GameController.Instance != null)
                 {
+                    GameController.Instance.OnStateChanged -= OnStateChanged;
                     GameController.Instance.OnStateChanged += OnStateChanged;
                 }
 

@@ -89,6 +89,7 @@ namespace com.lordelix.TIAD.UI
             // the stick drives the menu instead of the character. Hide reverses both.
             ExecuteEvents.Execute<ILobbyReadyEventHandler>(GameController.Instance.gameObject, null, (x, y) => { x.SetReadyDisabled(customise.gameObject, true); } );
             selectedIndex = 0;
+            foreach (var arrow in arrows) { arrow.SetActive(true); }
             colourBar.gameObject.SetActive(false);
             showing = true;
             // Stops any show or hide slide still running, so the two tweens do not fight over the

@@ -82,6 +82,9 @@ namespace com.lordelix.TIAD.UI {
 		}
 
 		private void NextButtonClicked() {
+			if (options.Count == 0) {
+				return;
+			}
 			int wantedIndex = currentlySelectedIndex + 1;
 			// Wraps past the end. For example, with 3 options, index 2 goes to 0.
 			wantedIndex %= options.Count;
@@ -137,9 +140,9 @@ namespace com.lordelix.TIAD.UI {
 
 		public void ClearOptions() {
 			if (options != null) {
+				currentlySelectedIndex = 0;
 				options.Clear();
 				value = 0;
-				currentlySelectedIndex = 0;
 			}
 		}
 

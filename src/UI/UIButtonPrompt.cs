@@ -89,6 +89,10 @@ namespace com.lordelix.TIAD.UI
 		{
 			InputManager.OnActiveDeviceChanged -= OnActiveInputDeviceChanged;
 			GameInput.OnInputDeviceChanged -= OnSwitchedToPad;
+			if (attachedInputMap != null)
+			{
+				attachedInputMap.OnDeviceChanged -= InputDeviceChanged;
+			}
 		}
 
 	    private void InputDeviceChanged()
@@ -167,7 +171,10 @@ namespace com.lordelix.TIAD.UI
                 }
                 else
                 {
-					keyText.text = KeyText.GetKeyText(code);
+					if(keyText != null)
+					{
+						keyText.text = KeyText.GetKeyText(code);
+					}
                     
                     buttonImage.sprite = keyImage;
                 }

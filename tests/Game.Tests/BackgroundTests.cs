@@ -173,9 +173,12 @@ public class BackgroundTests : EngineTest
 
         Engine.Run(1f);
         var late = Dummy(1, 0, rig);
+        // Low enough to touch the retracted spikes.
+        var low = Dummy(3, 0, rig);
+        low.transform.position = V(3, 0.7f, 0);
         Engine.Run(0.6f);
         Assert.Equal(0.005f, kill.transform.localScale.y, 3);
-        Assert.False(Fx(late).Killed);
+        Assert.False(Fx(late).Killed || Fx(low).Killed);
         Engine.Run(0.4f);
         Assert.True(Fx(late).Killed);
     }

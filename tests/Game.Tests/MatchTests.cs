@@ -118,6 +118,19 @@ namespace com.lordelix.TIAD.Tests
                 Assert.Equal((string.Empty, true), (countdown.text, Instance is LobbyGameController));
             }
 
+            // Ann, unblocked, counts down again; Bob joins blocked meanwhile, so its last check
+            // fails, and once he readies it counts down once more.
+            Action<GameObject, bool> block = (p, on) => ExecuteEvents.Execute<ILobbyReadyEventHandler>(Instance.gameObject, null, (x, y) => x.SetReadyDisabled(p, on));
+            block(player, false);
+            RunUntil(() => countdown.text == "3", 1f);
+            GameObject bob = NewPlayer();
+            block(bob, true);
+            Engine.Run(3f);
+            Assert.Equal(string.Empty, countdown.text);
+            block(bob, false);
+            ExecuteEvents.Execute<ILobbyReadyEventHandler>(Instance.gameObject, null, (x, y) => x.OnPlayerReady(bob.GetComponent<NetPlayer>()));
+            RunUntil(() => countdown.text == "3", 1f);
+
             Config.User.Server.LocalPlay = true;
             SceneManager.LoadScene(TIADPhotonManager.LobbyScene);
             var button = Object.FindObjectOfType<ReadyButton>();
@@ -279,8 +292,12 @@ namespace com.lordelix.TIAD.Tests
             Press();
             RunUntil(GameState.PostGame, 2f);
 
+            // A timer kept for the last ten seconds counts down then and goes with the round.
+            Wiring.Set(Object.FindObjectOfType<CharacterGameState>(), "showTimer", false, "showTimerWhenSecondsRemain", 10f);
             RunUntil(GameState.CharacterGame, 10f);
-            RunUntil(GameState.ReplayGame);
+            RunUntil(() => Shown("Time")?.text == "9", 60f);
+            RunUntil(GameState.ReplayGame, 10f);
+            Assert.Null(Shown("Time"));
             Object.Destroy(players[1]);
             RunUntil(GameState.PostGame, 2f);
         }

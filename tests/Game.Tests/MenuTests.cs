@@ -89,6 +89,12 @@ namespace com.lordelix.TIAD.Tests {
 			Near(1f, open.transform.localScale.x);
 			Near(Color.white, open.GetComponent<Image>().color);
 			Assert.False(open.transform.GetChild(0).gameObject.activeSelf);
+
+			// Back before the main menu has slid out: it stays shown.
+			open.GetComponent<Button>().OnPointerClick(null);
+			Press(pad, InputControlType.Action2);
+			Engine.Run(0.5f);
+			Assert.True(main.gameObject.activeSelf && main.GetComponent<CanvasGroup>().interactable);
 		}
 
 		[Fact]

@@ -144,6 +144,7 @@ public class TrapBehaviourTests : TrapScene
         Run(0.25f);
         Assert.All(pits, p => Assert.True(p.GetComponent<AudioSource>().isPlaying && !p.transform.GetChild(1).GetComponent<BoxCollider>().enabled));
         Assert.True(lavaPit.gameObject.activeSelf && particles.emission.enabled);
+        Assert.All(floors, t => Assert.Equal(-0.435f, t.localPosition.y, 3));
         Run(1f);
         Assert.All(floors, t => Assert.Equal(Vector3.zero, t.localScale));
         Assert.Equal(1, Write(pits[0])[2]);
@@ -269,8 +270,13 @@ public class TrapBehaviourTests : TrapScene
         Run(1f);
         AssertKilledBy(victim, owner, TrapType.TimedSpikes);
         Run(0.5f);
+        for (int f = 0; !touch.Active && f < 130; f++) Step();
         game.ResetAllTraps();
         Assert.Equal(new Vector3(1f, 0.005f, 1f), spike.localScale);
+        GameObject later = Player(2);
+        Put(later, 1);
+        Run(0.2f);
+        Assert.False(Move(later).Dead);
     }
 
     [Fact]

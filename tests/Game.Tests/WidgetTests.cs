@@ -73,6 +73,12 @@ namespace com.lordelix.TIAD.Tests {
 			Assert.Contains("out of bounds", log.ToString());
 			Assert.Equal(0, selector.value);
 			Assert.Equal("A", selector.GetComponentInChildren<Text>().text);
+
+			// With no options, stepping forward keeps the first index.
+			selector.ClearOptions();
+			click(80);
+			selector.OnSubmit(null);
+			Assert.Equal(0, selector.value);
 		}
 
 		UIButtonPrompt Prompt(Transform root, bool alternate = false, KeyCode over = KeyCode.None, bool cycle = false) {
@@ -89,9 +95,10 @@ namespace com.lordelix.TIAD.Tests {
 		public void ButtonPromptShowsTheKeyOrThePad() {
 			Transform root = Root();
 			UIButtonPrompt plain = Prompt(root), alternate = Prompt(root, true), right = Prompt(root, over: KeyCode.Mouse1),
-				left = Prompt(root, true, KeyCode.Mouse0), enter = Prompt(root, true, KeyCode.Return);
+				left = Prompt(root, true, KeyCode.Mouse0), enter = Prompt(root, true, KeyCode.Return), bare = Set(Prompt(root), "keyText", null);
 			root.gameObject.SetActive(true);
 			Engine.Step();
+			Assert.Same(key, Icon(bare));
 			Assert.Equal(new[] { "W", "Up", "", "", "Enter" }, new[] { Label(plain), Label(alternate), Label(right), Label(left), Label(enter) });
 			Assert.Equal(new[] { key, key, mouse1, mouse0, key }, new[] { Icon(plain), Icon(alternate), Icon(right), Icon(left), Icon(enter) });
 
