@@ -109,7 +109,8 @@ namespace com.lordelix.TIAD.Tests
             RunUntil(() => NetPlayer.GetLocalNetPlayer() != null, 1f);
             Text countdown = Shown("Countdown");
             GameObject player = NetPlayer.GetLocalPlayerGameObject();
-            foreach (Action stop in new Action[] { Press, () => ExecuteEvents.Execute<ILobbyReadyEventHandler>(Instance.gameObject, null, (x, y) => x.SetReadyDisabled(player, true)) })
+            Action<GameObject, bool> block = (p, on) => ExecuteEvents.Execute<ILobbyReadyEventHandler>(Instance.gameObject, null, (x, y) => x.SetReadyDisabled(p, on));
+            foreach (Action stop in new Action[] { Press, () => block(player, true) })
             {
                 Press();
                 RunUntil(() => countdown.text == "3", 1f);
@@ -120,7 +121,6 @@ namespace com.lordelix.TIAD.Tests
 
             // Ann, unblocked, counts down again; Bob joins blocked meanwhile, so its last check
             // fails, and once he readies it counts down once more.
-            Action<GameObject, bool> block = (p, on) => ExecuteEvents.Execute<ILobbyReadyEventHandler>(Instance.gameObject, null, (x, y) => x.SetReadyDisabled(p, on));
             block(player, false);
             RunUntil(() => countdown.text == "3", 1f);
             GameObject bob = NewPlayer();
